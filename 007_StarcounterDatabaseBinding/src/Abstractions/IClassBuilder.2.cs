@@ -1,0 +1,18 @@
+using System;
+
+namespace Starcounter.Database.Binding.Abstractions
+{
+    internal interface IClassBuilder
+    {
+        IBuiltClass Build();
+    }
+
+    /// <summary>
+    /// A built class exposes both an intermediary type and a final type.
+    /// </summary>
+    internal interface IBuiltClass
+    {
+        Type GetIntermediaryType();
+        Type GetFinalType();
+    }
+}
