@@ -60,6 +60,11 @@ namespace Starcounter.Database {
 		/// trusted to be fully commited if all operations succeeded and at the same time
 		/// a database flush-to-disk was completed.
 		/// </remarks>
-		NoFlush = 1 << 17
+		NoFlush = 1 << 17,
+
+		/// <summary>
+		/// Commit returns without waiting for the commit to finish.
+		/// </summary>
+		NoWait = 1 << 18
 	} // end of enum TransactionFlags
 } // end of namespace Starcounter.Database

@@ -1,5 +1,4 @@
 using System;
-using Metalayer;
 using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
 

@@ -21,5 +21,9 @@ namespace Starcounter.Database
         public DatabaseNotFoundException(string message) : base(message, 10002)
         {
         }
+
+        public DatabaseNotFoundException(uint errorCode, string message, Exception innerException) : base(errorCode, message, innerException)
+        {
+        }
     }
 }

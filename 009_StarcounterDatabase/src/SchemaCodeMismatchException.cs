@@ -32,5 +32,9 @@ namespace Starcounter.Database
             : base("Type=" + type.FullName, 4177)
         {
         }
+
+        public SchemaCodeMismatchException(uint errorCode, string message, Exception innerException) : base(errorCode, message, innerException)
+        {
+        }
     }
 }
