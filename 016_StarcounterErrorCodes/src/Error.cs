@@ -27,6 +27,7 @@ namespace Starcounter.ErrorCodes
             { 7060, ("ScErrSQLIncorrectSyntax", "Incorrect syntax in the query.") },
             { 7061, ("ScErrSQLUnknownName", "The query names an unknown table or column.") },
             { 8002, ("ScErrTransactionConflictAbort", "The transaction was aborted by a conflict.") },
+            { 10001, ("ScErrDatabaseAlreadyExists", "The database already exists.") },
             { 10002, ("ScErrDatabaseNotFound", "The database was not found.") },
             { 10031, ("ScErrExclusiveStartViolated", "The database engine is already running.") },
             { 15003, ("ScErrTypeNotFound", "The type was not found.") },
