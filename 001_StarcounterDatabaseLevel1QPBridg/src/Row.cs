@@ -10,7 +10,7 @@ namespace Starcounter.Database.Level1QPBridge
     /// <summary>
     /// Row
     /// </summary>
-    public class Row : IDynamicMetaObjectProvider
+    public class Row : IDynamicMetaObjectProvider, ISqlResultRow
     {
         private RowImpl _impl;
 
@@ -99,6 +99,8 @@ namespace Starcounter.Database.Level1QPBridge
             value = this.UnwrapDynamicObjectSurrogate(value);
             return value;
         }
+
+        object ISqlResultRow.GetValue(int index) => GetValueByIndex(index);
 
         public object GetValueByIndex(int propertyIndex)
         {

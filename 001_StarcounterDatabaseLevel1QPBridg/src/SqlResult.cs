@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Starcounter.Query;
 
 namespace Starcounter.Database.Level1QPBridge
@@ -23,6 +24,9 @@ namespace Starcounter.Database.Level1QPBridge
         {
             return this.GetEnumerator();
         }
+
+        public IReadOnlyList<ISqlResultColumn> Columns =>
+            impl_?.Columns.Select(c => (ISqlResultColumn)new SqlResultColumn(c.Key, c.Value)).ToList();
 
         QueryResultRowsImpl<T> impl_;
     }

@@ -1,9 +1,5 @@
 using System.Reflection.Emit;
 using Starcounter.BluestarFFI;
-using Starcounter.Database.Data.Helpers;
-using Starcounter.Database.Binding.EmitUtilities;
-using Starcounter.Database.Data.DynamicTypes;
-using Starcounter.Database.Data.Helpers.PropertyHandling;
 
 namespace Starcounter.Database.Binding
 {

@@ -2,7 +2,6 @@ using Starcounter.BluestarFFI;
 using Starcounter.Database.Abstractions;
 using Starcounter.Database.Binding.Abstractions;
 using Starcounter.Database.Data;
-using Starcounter.Database.Metadata;
 using System;
 
 namespace Starcounter.Database.Binding

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Reflection;
 using Starcounter.BluestarFFI;
 using Starcounter.Database.Abstractions;
-using Starcounter.Database.Errors;
 using Starcounter.Database.Data;
 using Starcounter.Database.Binding.Abstractions;
 using Microsoft.Extensions.Logging;
-using Starcounter.Database.Data.Helpers;
 
 namespace Starcounter.Database.Binding
 {

@@ -1,7 +1,6 @@
 using Microsoft.Extensions.Logging;
 using Starcounter.BluestarFFI;
 using Starcounter.Database.Data;
-using Starcounter.Database.Data.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,8 +3,6 @@ using Starcounter.BluestarFFI;
 using Starcounter.Database.Abstractions;
 using Starcounter.Database.Binding;
 using Starcounter.Database.Data;
-using Starcounter.Database.Data.DynamicTypes;
-using Starcounter.Database.Data.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Reflection.Emit;

@@ -7,9 +7,9 @@ namespace Starcounter.Database.Data
     /// <summary>
     /// A native execution context. These are created per scheduler.
     /// </summary>
-    internal sealed class Context
+    internal sealed class Context : IDisposable
     {
-        public readonly Abstractions.IDatabaseContext db;
+        public readonly IDatabaseContext db;
 
         /// <summary>
         /// Thread-static, so each thread sees only the context it has bound.
@@ -28,7 +28,7 @@ namespace Starcounter.Database.Data
             private set => _current = value;
         }
 
-        internal Context(uint schedulerId, Abstractions.IDatabaseContext database)
+        internal Context(uint schedulerId, IDatabaseContext database)
         {
             db = database ?? throw new ArgumentNullException(paramName: nameof(database));
 
@@ -143,6 +143,36 @@ namespace Starcounter.Database.Data
                 capture = (await ContextPool.AcquireAsync()).EnterThread();
 
             Context.Current.FinishRun(a, capture);
+        }
+
+        private StateCapture _taken;
+
+        /// <summary>
+        /// Takes a free context from the pool and binds it to this thread until disposed.
+        /// </summary>
+        public static Context Take()
+        {
+            var context = ContextPool.Acquire();
+            context._taken = context.EnterThread();
+            return context;
+        }
+
+        public void Dispose()
+        {
+            ExitThread(_taken);
+            ContextPool.Release(this);
+        }
+
+        public void Transact(Action<IDatabaseContext> action, TransactOptions options = null)
+        {
+            Run(() => new TransactImpl().Transact(action, options));
+        }
+
+        public T Transact<T>(Func<IDatabaseContext, T> function, TransactOptions options = null)
+        {
+            var result = default(T);
+            Run(() => result = new TransactImpl().Transact(function, options));
+            return result;
         }
 
         private struct StateCapture

@@ -1,4 +1,3 @@
-using Starcounter.Database.Error;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
@@ -27,7 +26,7 @@ namespace Starcounter.Database.Data
         /// Can run once only. Every context starts free, so each slot is set as its context is
         /// made.
         /// </summary>
-        public static void Initialize(uint maxContexts, Abstractions.IDatabaseContext database)
+        public static void Initialize(uint maxContexts, IDatabaseContext database)
         {
             if (maxContexts < 1)
                 throw new ArgumentOutOfRangeException(nameof(maxContexts), "maxContexts < 1");

@@ -1,9 +1,7 @@
 using Starcounter.BluestarFFI;
 using Starcounter.BluestarFFI.ScCore;
 using Starcounter.ErrorCodes;
-using Starcounter.Services.X6Decimal;
 using System.Runtime.InteropServices;
-using static Starcounter.BluestarFFI.ScReturnTypes;
 
 namespace Starcounter.Database.Data
 {

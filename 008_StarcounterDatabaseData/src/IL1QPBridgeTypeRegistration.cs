@@ -1,6 +1,4 @@
 using Starcounter.Database.Data;
-using Starcounter.Database.Error;
-using Starcounter.Database.X6Decimal;
 using System;
 using System.Collections.Generic;
 

@@ -63,7 +63,7 @@ namespace Starcounter.Tooling {
         public string GetSetSpecifierTypeIdForRow(Database.IDbProxy row) {
             // The row's own reference is used directly, so no lookup is needed.
             Database.Error.Check(Starcounter.BluestarFFI.ScCore.ScCoreDb.star_context_get_setspec(TransactionHandleAccessor.TransactionHandle, row.GetOid(), row.DbGetReference(), out var setSpecStr));
-            return Starcounter.BluestarFFI.ScCore.ScCoreDb.BluestarPtrToStringUni(setSpecStr);
+            return Database.Data.DbType.BluestarPtrToStringUni(setSpecStr);
         }
 
         public string GetSetSpecifierTypeIdForRow(ulong oid) {
@@ -71,7 +71,7 @@ namespace Starcounter.Tooling {
             // specifier can be read.
             Database.Error.Check(Starcounter.BluestarFFI.ScCore.ScCoreDb.star_context_lookup(TransactionHandleAccessor.TransactionHandle, oid, out var dbRef));
             Database.Error.Check(Starcounter.BluestarFFI.ScCore.ScCoreDb.star_context_get_setspec(TransactionHandleAccessor.TransactionHandle, oid, dbRef, out var setSpecStr));
-            return Starcounter.BluestarFFI.ScCore.ScCoreDb.BluestarPtrToStringUni(setSpecStr);
+            return Database.Data.DbType.BluestarPtrToStringUni(setSpecStr);
         }
 
         Internal.Metadata.SetSpecifier GetSetSpecifierForTable(Database.IDatabaseContext dbContext, ulong rawViewDbId, ulong rawViewDbRef) {

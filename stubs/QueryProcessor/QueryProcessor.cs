@@ -5,6 +5,7 @@ using Starcounter.Binding;
 using Starcounter.BluestarFFI;
 using Starcounter.Query;
 using Starcounter.Query.Sql;
+using Starcounter.QueryProcessor.Interfaces;
 
 namespace Starcounter.QueryProcessor
 {
@@ -18,6 +19,7 @@ namespace Starcounter.QueryProcessor
     public interface IStaticDependencies
     {
         IThreadData ThreadData { get; }
+        string DatabaseNameLower { get; }
         void TransactIgnoreHooks(Action a);
         void RunDDLTransaction(Action a);
     }
@@ -27,29 +29,9 @@ namespace Starcounter.QueryProcessor
         public static IStaticDependencies Current { get; set; }
     }
 
-    public interface IBindingBuilder
-    {
-        TypeBinding CreateTypeBinding(TypeDef typeDef, ushort[] currentAndBaseLayoutIds);
-    }
-
     public static class StaticBindingBuilder
     {
         public static IBindingBuilder Current { get; set; }
-    }
-
-    public interface ISqlEnumeratorScheduler
-    {
-        object NrScheduledDisposesObj { get; }
-        SqlEnumCache SqlEnumCache { get; }
-        uint NrScheduledDisposes { get; set; }
-        void Run(Action a);
-    }
-
-    public interface ISqlEnumeratorSchedulerFactory
-    {
-        ISqlEnumeratorScheduler Scheduler { get; }
-        GlobalQueryCache GlobalCache { get; }
-        void InvalidateGlobalAndCurrentContextCache(ulong generation);
     }
 
     public static class StaticSqlEnumeratorSchedulerFactory
@@ -88,5 +70,31 @@ namespace Starcounter.QueryProcessor
                 throw ErrorCodes.ErrorCode.ToException(7029);
             return statement.Run<T>(values ?? new object[0]);
         }
+    }
+}
+
+namespace Starcounter.QueryProcessor.Interfaces
+{
+    public interface ISqlEnumeratorScheduler
+    {
+        object NrScheduledDisposesObj { get; }
+        SqlEnumCache SqlEnumCache { get; }
+        uint NrScheduledDisposes { get; set; }
+        void Run(Action a);
+    }
+
+    public interface ISqlEnumeratorSchedulerFactory
+    {
+        ISqlEnumeratorScheduler Scheduler { get; }
+        GlobalQueryCache GlobalCache { get; }
+        void InvalidateGlobalAndCurrentContextCache(ulong generation);
+    }
+}
+
+namespace Starcounter.Binding
+{
+    public interface IBindingBuilder
+    {
+        TypeBinding CreateTypeBinding(TypeDef typeDef, ushort[] currentAndBaseLayoutIds);
     }
 }

@@ -1,3 +1,5 @@
+using System;
+
 namespace Starcounter.Database.Binding.Abstractions
 {
     /// <summary>
@@ -6,5 +8,14 @@ namespace Starcounter.Database.Binding.Abstractions
     internal interface IClassBuilder
     {
         IBuiltClass Build();
+    }
+
+    /// <summary>
+    /// A built class exposes both an intermediary type and a final type.
+    /// </summary>
+    internal interface IBuiltClass
+    {
+        Type GetIntermediaryType();
+        Type GetFinalType();
     }
 }

@@ -5,7 +5,6 @@ using Microsoft.Extensions.Logging;
 using Starcounter.Database.Abstractions;
 using Starcounter.Database.Binding;
 using Starcounter.Database.Data;
-using Starcounter.Logging;
 using Starcounter.Metadata;
 using Microsoft.Extensions.Options;
 

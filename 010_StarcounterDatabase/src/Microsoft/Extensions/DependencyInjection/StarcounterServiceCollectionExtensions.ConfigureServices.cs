@@ -17,7 +17,6 @@ using Starcounter.Database.ChangeTracking;
 using Starcounter.Database.Data;
 using Starcounter.Database.Hosting;
 using Starcounter.Database.Hosting.Abstractions;
-using Starcounter.Database.Linq;
 using Starcounter.Database.Logging;
 using Starcounter.Database.Level1QPBridge;
 using Starcounter.ErrorCodes;
@@ -57,9 +56,6 @@ namespace Microsoft.Extensions.DependencyInjection
       AddStarcounterCoreServices(services);
       AddStarcounterHostingServices(services);
       AddStarcounterRuntimeDependentServices(services);
-
-      // LINQ
-      services.AddSingleton<ILinqQueryCompiler, QueryCompiler>();
 
       // Returned so that calls can be chained.
       return services;
