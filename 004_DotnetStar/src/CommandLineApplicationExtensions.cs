@@ -23,7 +23,7 @@ namespace DotnetStar
         /// The option accepts several values, and each formatter character is listed under
         /// "Formats" in the extended help text.
         /// </summary>
-        public static CommandOption FormatOption(this CommandLineApplication app, IEnumerable<(char, string)> formatters)
+        public static CommandOption FormatOption(this CommandLineApplication app, params (char, string)[] formatters)
         {
             CommandOption formatting = app.Option("-f|--format", "Formatting options", CommandOptionType.MultipleValue);
             // Assignment replaces any extended help text set earlier on this command.

@@ -20,9 +20,9 @@ namespace DotnetStar
             this.writer = textWriter ?? throw new ArgumentNullException(nameof(textWriter));
             var props = new Dictionary<char, Func<IDatabaseIndexView, string>>
             {
-                { ListIndexFormat.IndexName, v => v.Name },
+                { ListIndexFormat.Name, v => v.Name },
                 { ListIndexFormat.TableName, v => v.TableName },
-                { ListIndexFormat.Unique, v => v.IsUnique ? Boolean.TrueString : Boolean.FalseString }
+                { ListIndexFormat.Uniqueness, v => v.IsUnique ? Boolean.TrueString : Boolean.FalseString }
             };
             this.formatter = new ObjectFormatter<IDatabaseIndexView>(props);
         }

@@ -22,8 +22,6 @@ namespace DotnetStar
         {
             indexCommand.Description = "List database indexes";
             this.dbArgument = indexCommand.AddDbArgument();
-            // The table argument is declared but its value is never copied into the options, so it
-            // has no effect on what is listed.
             this.tableName = indexCommand.Argument("table", "Table whose indexes are to be listed", false);
 
             // Flags only replace the defaults when at least one is given; once any is given, every
@@ -47,7 +45,7 @@ namespace DotnetStar
 
         public ICommand Build(IServiceProvider services)
         {
-            ListIndexOptions options = new ListIndexOptions();
+            ListIndexOptions options = new ListIndexOptions { TableName = this.tableName.Value };
 
             // Without this check, running with no flags would set user and inherited indexes to
             // false and list nothing.

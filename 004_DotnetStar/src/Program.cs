@@ -22,10 +22,11 @@ namespace DotnetStar
             // receive.
             var services = new ServiceCollection ().AddSingleton<IConsole>(_ => PhysicalConsole.Singleton);
 
-            // throwOnUnexpectedArg makes unknown arguments fail parsing, and an unknown command
+            // UnrecognizedArgumentHandling.Throw makes unknown arguments fail parsing, and an unknown command
             // name reaches the UnrecognizedCommandParsingException handler below.
-            var app = new CommandLineApplication(throwOnUnexpectedArg: true)
+            var app = new CommandLineApplication()
             {
+                UnrecognizedArgumentHandling = UnrecognizedArgumentHandling.Throw,
                 Name = "star",
                 Description = "Starcounter command-line interface",
             };
@@ -268,5 +269,14 @@ namespace DotnetStar
                 return 1;
             }
         }
+    }
+
+    /// <summary>
+    /// Classifies a statement as changing data or changing database structure.
+    /// </summary>
+    enum SqlExecutionKind
+    {
+        Dml,
+        Ddl
     }
 }

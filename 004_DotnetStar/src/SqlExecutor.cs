@@ -8,6 +8,7 @@ using Starcounter.Database;
 using Starcounter.Database.Abstractions;
 using Starcounter.Database.Level1QPBridge;
 using Starcounter.Binding;
+using Starcounter.QueryProcessor.Interfaces;
 
 namespace DotnetStar
 {

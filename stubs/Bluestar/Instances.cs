@@ -7,6 +7,7 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Starcounter.BluestarFFI.ScCore;
 using Starcounter.Database.Bluestar.Abstractions;
 
@@ -98,6 +99,29 @@ namespace Starcounter.Database.Bluestar
 
 namespace Starcounter.Database.Bluestar.Abstractions
 {
+    /// <summary>
+    /// Requests to a standby engine: the request file is taken (removed) by star-engine.
+    /// </summary>
+    public static class StandbyRequests
+    {
+        public static async Task Send(StarDatabaseFolder folder, string name, string request, TimeSpan timeout)
+        {
+            var availability = new DatabaseInstanceAvailability(folder, name);
+            if (!availability.IsInStandby())
+                throw ErrorCodes.ErrorCode.ToException(4293, $"No standby engine runs for database {name} in {folder.FullPath}.");
+            var file = folder.GetInstanceFilePath(name, request);
+            File.WriteAllText(file, request);
+            var waited = TimeSpan.Zero;
+            while (File.Exists(file))
+            {
+                if (waited > timeout)
+                    throw new TimeoutException($"The standby engine did not take the {request} request.");
+                await Task.Delay(20).ConfigureAwait(false);
+                waited += TimeSpan.FromMilliseconds(20);
+            }
+        }
+    }
+
     public class SystemInstanceInfo
     {
         public Guid Uuid { get; }
@@ -120,7 +144,7 @@ namespace Starcounter.Database.Bluestar.Abstractions
         private readonly StarDatabaseFolder folder;
         private readonly string name;
 
-        private DatabaseInstanceAvailability(StarDatabaseFolder folder, string name)
+        internal DatabaseInstanceAvailability(StarDatabaseFolder folder, string name)
         {
             this.folder = folder;
             this.name = name;

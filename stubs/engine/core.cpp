@@ -293,7 +293,7 @@ static void rebuild_metadata_rows() {
     }
 }
 
-void schema_changed() {
+void schema_changed(bool indexes_changed) {
     auto& e = engine();
     for (auto& [h, t] : e.tables) {
         t.limited.clear();
@@ -303,7 +303,7 @@ void schema_changed() {
     e.schema_dirty = true;
     e.generation++;
     rebuild_metadata_rows();
-    if (e.on_index_updated) e.on_index_updated(0, e.generation);
+    if (indexes_changed && e.on_index_updated) e.on_index_updated(0, e.generation);
 }
 
 // ---- storage ------------------------------------------------------------------------------

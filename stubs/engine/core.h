@@ -137,8 +137,9 @@ uint64_t token_of(const ustr& name);
 uint64_t find_token(const ustr& name);
 
 uint32_t create_table(const ustr& name, const ustr& base, const std::vector<Column>& own, uint16_t& handle);
-// After any change of tables, columns or indexes: rebuilds layout infos and the metadata rows.
-void schema_changed();
+// After any change of tables, columns or indexes: rebuilds layout infos and the metadata rows;
+// a change of indexes is told to the system callback.
+void schema_changed(bool indexes_changed = false);
 void create_metadata_tables();
 void save();
 

@@ -316,7 +316,7 @@ STAR_EXPORT uint32_t star_create_index_by_names(MetalayerContext, const char16_t
     if (ix.cols.empty()) return fail(E_SCHEMA, u("Index ") + ix.name + u(" has no columns"));
     ix.handle = engine().next_index_handle++;
     engine().indexes.push_back(ix);
-    schema_changed();
+    schema_changed(true);
     return OK;
 }
 
@@ -332,7 +332,7 @@ static uint32_t drop_table(const ustr& name, bool cascade) {
     }
     t->dropped = true;
     std::erase_if(e.indexes, [&](const Index& ix) { return ix.table == t->handle; });
-    schema_changed();
+    schema_changed(true);
     return OK;
 }
 
@@ -353,7 +353,7 @@ static uint32_t drop_index(const char16_t* table, const char16_t* name) {
     size_t before = e.indexes.size();
     std::erase_if(e.indexes, [&](const Index& ix) { return ix.name == from_ptr(name) && (!t || ix.table == t->handle); });
     if (before == e.indexes.size()) return fail(E_INDEX_NOT_FOUND, u("Index ") + from_ptr(name) + u(" not found"));
-    schema_changed();
+    schema_changed(true);
     return OK;
 }
 
@@ -396,7 +396,7 @@ STAR_EXPORT uint32_t star_alter_table_drop_column_by_names(MetalayerContext, con
         });
     }
     *new_layout = t->handle;
-    schema_changed();
+    schema_changed(true);
     return OK;
 }
 
