@@ -11,7 +11,10 @@ public sealed class Star : IDisposable
 
     public Star() => Directory.CreateDirectory(Folder);
 
-    public (int Exit, string Out, string Error) Run(string input, params string[] args)
+    /// <summary>
+    /// Starts a program of the build (star or starservice) in the folder.
+    /// </summary>
+    public Process Start(string program, params string[] args)
     {
         var info = new ProcessStartInfo("dotnet")
         {
@@ -20,10 +23,15 @@ public sealed class Star : IDisposable
             RedirectStandardOutput = true,
             RedirectStandardError = true,
         };
-        info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "star.dll"));
+        info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, program + ".dll"));
         foreach (var a in args)
             info.ArgumentList.Add(a);
-        using var p = Process.Start(info);
+        return Process.Start(info);
+    }
+
+    public (int Exit, string Out, string Error) Run(string input, params string[] args)
+    {
+        using var p = Start("star", args);
         var error = p.StandardError.ReadToEndAsync();
         if (input != null)
             p.StandardInput.Write(input);
@@ -35,6 +43,16 @@ public sealed class Star : IDisposable
             throw new TimeoutException("star " + string.Join(" ", args));
         }
         return (p.ExitCode, output, error.Result);
+    }
+
+    /// <summary>
+    /// Stops a started program the way Ctrl+C or a service manager does.
+    /// </summary>
+    public static void Terminate(Process p)
+    {
+        Process.Start("kill", new[] { "-TERM", p.Id.ToString() }).WaitForExit();
+        if (!p.WaitForExit(60000))
+            p.Kill(true);
     }
 
     public string Path_(string name) => System.IO.Path.Combine(Folder, name);
