@@ -428,6 +428,12 @@ const Record* read_record(Transaction* t, uint64_t oid) {
     return &it->second;
 }
 
+const Record* find_record(uint64_t context, uint64_t oid, uint32_t& error) {
+    const Record* r = read_record(context_transaction(context, error), oid);
+    error = r ? OK : fail(E_NOT_FOUND, u("No record has object id ") + u(std::to_string(oid).c_str()));
+    return r;
+}
+
 static void mark(Transaction* t, uint64_t oid, int kind) {
     auto s = t->state.find(oid);
     if (s == t->state.end()) {
@@ -585,9 +591,8 @@ STAR_EXPORT uint32_t star_context_commit_async(uint64_t context, uint32_t, int32
 STAR_EXPORT uint32_t star_context_lookup(uint64_t context, uint64_t oid, uint64_t* ref) {
     LOCK;
     uint32_t error;
-    Transaction* t = context_transaction(context, error);
-    const Record* r = read_record(t, oid);
-    if (!r) return fail(E_NOT_FOUND, u("No record has object id ") + u(std::to_string(oid).c_str()));
+    const Record* r = find_record(context, oid, error);
+    if (!r) return error;
     *ref = r->layout;
     return OK;
 }
@@ -595,9 +600,8 @@ STAR_EXPORT uint32_t star_context_lookup(uint64_t context, uint64_t oid, uint64_
 STAR_EXPORT uint32_t star_context_get_setspec(uint64_t context, uint64_t oid, uint64_t, void** setspec) {
     LOCK;
     uint32_t error;
-    Transaction* t = context_transaction(context, error);
-    const Record* r = read_record(t, oid);
-    if (!r) return fail(E_NOT_FOUND, u("No record has object id ") + u(std::to_string(oid).c_str()));
+    const Record* r = find_record(context, oid, error);
+    if (!r) return error;
     *setspec = scratch_starstring(setspec_of(r->layout));
     return OK;
 }

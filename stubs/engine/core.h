@@ -125,6 +125,9 @@ Transaction* context_transaction(uint64_t context, uint32_t& error);
 // The record as the transaction sees it; null when absent.
 const Record* read_record(Transaction* t, uint64_t oid);
 Record* write_record(Transaction* t, uint64_t oid);
+// The record as the context's transaction (or, without one, the committed state) sees it;
+// null with 4273 when absent.
+const Record* find_record(uint64_t context, uint64_t oid, uint32_t& error);
 uint32_t create_record(Transaction* t, uint16_t layout, uint64_t oid);
 uint32_t delete_record(Transaction* t, uint64_t oid);
 

@@ -218,8 +218,8 @@ STAR_EXPORT uint32_t star_crud_DeleteObject_NoHandle(MetalayerContext c, uint64_
 STAR_EXPORT uint32_t star_crud_Lookup(MetalayerContext c, uint64_t oid, uint64_t* ref, uint64_t* type) {
     LOCK;
     uint32_t error;
-    const Record* r = read_record(context_transaction(c.handle, error), oid);
-    if (!r) return fail(E_NOT_FOUND, u("No record has object id ") + num(oid));
+    const Record* r = find_record(c.handle, oid, error);
+    if (!r) return error;
     *ref = *type = r->layout;
     return OK;
 }
