@@ -248,7 +248,7 @@ namespace Starcounter.Database.Data {
             { typeof(uint), nameof(GetUInt) },
             { typeof(ulong), nameof(GetULong) },
             { typeof(ushort), nameof(GetUShort) },
-            { typeof(Binary), nameof(GetBinary) },
+            { typeof(Binary), nameof(GetBinaryValue) },
             { typeof(IDbProxy), nameof(GetIDbProxy) },
             { typeof(bool?), nameof(GetNullableBool) },
             { typeof(byte?), nameof(GetNullableByte) },
@@ -283,7 +283,7 @@ namespace Starcounter.Database.Data {
             { typeof(uint), nameof(SetUInt) },
             { typeof(ulong), nameof(SetULong) },
             { typeof(ushort), nameof(SetUShort) },
-            { typeof(Binary), nameof(SetBinary) },
+            { typeof(Binary), nameof(SetBinaryValue) },
             { typeof(IDbProxy), nameof(SetIDbProxy) },
             { typeof(bool?), nameof(SetNullableBool) },
             { typeof(byte?), nameof(SetNullableByte) },
@@ -479,6 +479,8 @@ namespace Starcounter.Database.Data {
         /// result.
         /// </summary>
         public static Binary? GetBinary(ulong dbId, ulong dbRef, ulong crudHandle) => Binary.FromBytesOrDefault(BluestarFFI.DbCrud.GetBinary(dbId, dbRef, crudHandle));
+        public static Binary GetBinaryValue(ulong dbId, ulong dbRef, ulong crudHandle) => GetBinary(dbId, dbRef, crudHandle) ?? default;
+        public static void SetBinaryValue(ulong dbId, ulong dbRef, ulong crudHandle, Binary value) => SetBinary(dbId, dbRef, crudHandle, value);
         public static void SetBinary(ulong dbId, ulong dbRef, ulong crudHandle, Binary? value) {
             // A null value is written as an empty span with length 0.
             ReadOnlySpan<byte> bytes = null;

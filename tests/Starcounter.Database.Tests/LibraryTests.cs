@@ -94,7 +94,7 @@ public class LibraryTests
             var a = d.Insert<AllTypes>();
             a.Bool = true; a.Byte = 200; a.SByte = -5; a.Short = -300; a.UShort = 60000; a.Int = -70000; a.UInt = 4000000000;
             a.Long = long.MinValue; a.ULong = ulong.MaxValue; a.Char = 'ж'; a.Time = time; a.Decimal = -12.345678m;
-            a.Float = 1.5f; a.Double = Math.PI; a.String = "häj"; a.Binary = new Binary(new byte[] { 1, 2, 3 });
+            a.Float = 1.5f; a.Double = Math.PI; a.String = "häj"; a.Binary = new Binary(new byte[] { 1, 2, 3 }); a.NullableBinary = new Binary(new byte[] { 4 });
             a.Color = Color.Green; a.NullableInt = 7; a.NullableTime = null; a.NullableColor = Color.Red;
             a.Person = friend;
             return d.GetOid(a);
@@ -108,13 +108,14 @@ public class LibraryTests
             Assert.Equal(time, a.Time);
             Assert.Equal((-12.345678m, 1.5f, Math.PI, "häj"), (a.Decimal, a.Float, a.Double, a.String));
             Assert.Equal(new Binary(new byte[] { 1, 2, 3 }), a.Binary);
+            Assert.Equal(new Binary(new byte[] { 4 }), a.NullableBinary);
             Assert.Equal((Color.Green, 7, (DateTime?)null, Color.Red), (a.Color, a.NullableInt, a.NullableTime, a.NullableColor));
             Assert.Equal("Friend", a.Person.Name);
             a.NullableInt = null;
             a.Person = null;
-            a.Binary = null;
+            a.NullableBinary = null;
         });
-        t.Transact(d => Assert.Equal((null, null, null), (d.Get<AllTypes>(oid).NullableInt, d.Get<AllTypes>(oid).Person, d.Get<AllTypes>(oid).Binary)));
+        t.Transact(d => Assert.Equal((null, null, null), (d.Get<AllTypes>(oid).NullableInt, d.Get<AllTypes>(oid).Person, d.Get<AllTypes>(oid).NullableBinary)));
         var data = File.ReadAllBytes(Directory.GetFiles(db.Services.GetRequiredService<IDatabaseEnvironment>().DataDirectory, "*.data").Single());
         Assert.Contains("häj", System.Text.Encoding.Unicode.GetString(data));
     }

@@ -57,7 +57,8 @@ namespace Starcounter.Database.Tests.Model
         public abstract float Float { get; set; }
         public abstract double Double { get; set; }
         public abstract string String { get; set; }
-        public abstract Binary? Binary { get; set; }
+        public abstract Binary Binary { get; set; }
+        public abstract Binary? NullableBinary { get; set; }
         public abstract Color Color { get; set; }
         public abstract int? NullableInt { get; set; }
         public abstract DateTime? NullableTime { get; set; }
