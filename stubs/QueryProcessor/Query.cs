@@ -64,18 +64,11 @@ namespace Starcounter.ObjectView
 namespace Starcounter.Query.Sql
 {
     /// <summary>
-    /// Parsed statements by query text, for one schema generation.
+    /// Parsed statements by query text, until the next schema generation.
     /// </summary>
     public class GlobalQueryCache
     {
         private readonly ConcurrentDictionary<string, SqlStatement> statements = new ConcurrentDictionary<string, SqlStatement>();
-
-        public ulong Generation { get; }
-
-        public GlobalQueryCache(ulong generation = 0)
-        {
-            Generation = generation;
-        }
 
         internal SqlStatement GetOrAdd(string query, Func<string, SqlStatement> parse) => statements.GetOrAdd(query, parse);
     }
@@ -86,19 +79,20 @@ namespace Starcounter.Query.Sql
 
         public GlobalQueryCache InvalidateCache(ulong generation)
         {
-            Cache = new GlobalQueryCache(generation);
+            Cache = new GlobalQueryCache();
             return Cache;
         }
     }
 
     /// <summary>
-    /// A scheduler's view of the global cache.
+    /// A scheduler's cache. The stand-in keeps parsed statements in the global cache only, so a
+    /// scheduler has nothing of its own to drop.
     /// </summary>
     public class SqlEnumCache
     {
-        public GlobalQueryCache Global { get; private set; }
-
-        public void InvalidateCache(GlobalQueryCache newGlobalCache) => Global = newGlobalCache;
+        public void InvalidateCache(GlobalQueryCache newGlobalCache)
+        {
+        }
     }
 }
 

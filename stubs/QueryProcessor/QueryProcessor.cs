@@ -41,11 +41,11 @@ namespace Starcounter.QueryProcessor
 
     public static class QueryModule
     {
-        internal static string TempDirectory { get; private set; }
-
+        /// <summary>
+        /// The stand-in needs no schedulers or temporary files set up.
+        /// </summary>
         public static void Initiate(int schedulerCount, string tempDirectory)
         {
-            TempDirectory = tempDirectory;
         }
 
         /// <summary>

@@ -16,11 +16,12 @@ namespace Starcounter.SqlProcessor
             { "string", 1 }, { "binary", 2 }, { "long", 3 }, { "ulong", 4 }, { "decimal", 5 }, { "float", 6 }, { "double", 7 }, { "bool", 10 }
         };
 
-        internal static ulong MetaschemaVersion { get; private set; }
-
+        /// <summary>
+        /// The stand-in reads set specifiers through the engine when it needs them, so there is no
+        /// index handle to load.
+        /// </summary>
         public static void LoadGlobalSetspecIndexHandle()
         {
-            MetaschemaVersion = ScDbMetalayer.star_get_metaschema_version();
         }
 
         /// <summary>
