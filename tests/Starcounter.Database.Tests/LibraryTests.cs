@@ -192,6 +192,7 @@ public class LibraryTests
         var again = Assert.ThrowsAny<DatabaseException>(() => ddl.Execute("CREATE INDEX DdlItem_Label ON DdlItem (Label)"));
         Assert.Equal(4187u, again.Code);
         Assert.ThrowsAny<Exception>(() => ddl.Execute("CREATE TABLE DdlItem (X long)"));
+        Assert.Contains("datetime", Assert.ThrowsAny<DatabaseException>(() => ddl.Execute("CREATE TABLE DdlOwner (Born datetime)")).Message);
         var locked = Assert.ThrowsAny<Exception>(() => t.Transact(d => d.Sql<object>("CREATE TABLE Locked (X long)").ToList()));
         Assert.Contains("ScErrCantExecuteDDLTransactLocked", locked.Message);
     }
