@@ -181,9 +181,11 @@ STAR_EXPORT uint32_t star_crud_WriteDefault(MetalayerContext c, uint64_t h, uint
 
 // ---- objects ------------------------------------------------------------------------------
 
+static uint32_t table_not_found(const ustr& name) { return fail(E_SCHEMA, u("Table ") + name + u(" not found")); }
+
 static uint32_t table_handle(const char16_t* name, uint64_t* handle) {
     Table* t = table_by_name(from_ptr(name));
-    if (!t) return fail(E_SCHEMA, u("Table ") + from_ptr(name) + u(" not found"));
+    if (!t) return table_not_found(from_ptr(name));
     *handle = t->handle;
     return OK;
 }
@@ -240,7 +242,7 @@ STAR_EXPORT uint32_t star_crud_GetTypeId(MetalayerContext, const char16_t* name,
 STAR_EXPORT uint32_t star_crud_GetPropertyHandle(MetalayerContext, const char16_t* table, const char16_t* column, uint64_t* handle) {
     LOCK;
     Table* t = table_by_name(from_ptr(table));
-    if (!t) return fail(E_SCHEMA, u("Table ") + from_ptr(table) + u(" not found"));
+    if (!t) return table_not_found(from_ptr(table));
     int i = column_index(*t, from_ptr(column));
     if (i < 0) return fail(E_SCHEMA, u("Column ") + from_ptr(column) + u(" not found in ") + t->name);
     *handle = property_handle(t->handle, (uint32_t)i);
@@ -302,7 +304,7 @@ STAR_EXPORT uint32_t star_create_index_by_names(MetalayerContext, const char16_t
                                                 const StarIndexedColumn* columns, int32_t unique) {
     LOCK;
     Table* t = table_by_name(from_ptr(table_name));
-    if (!t) return fail(E_SCHEMA, u("Table ") + from_ptr(table_name) + u(" not found"));
+    if (!t) return table_not_found(from_ptr(table_name));
     for (auto& ix : engine().indexes)
         if (ix.name == from_ptr(index_name) && ix.table == t->handle)
             return fail(E_INDEX_EXISTS, u("Index ") + ix.name + u(" already exists on ") + t->name);
@@ -325,7 +327,7 @@ STAR_EXPORT uint32_t star_create_index_by_names(MetalayerContext, const char16_t
 static uint32_t drop_table(const ustr& name, bool cascade) {
     auto& e = engine();
     Table* t = table_by_name(name);
-    if (!t) return fail(E_SCHEMA, u("Table ") + name + u(" not found"));
+    if (!t) return table_not_found(name);
     for (auto& [h, other] : e.tables) {
         if (other.dropped || other.base != t->handle) continue;
         if (!cascade) return fail(E_SCHEMA, u("Table ") + name + u(" has derived table ") + other.name);
@@ -351,7 +353,7 @@ STAR_EXPORT uint32_t star_drop_table_cascade(MetalayerContext, const char16_t* n
 static uint32_t drop_index(const char16_t* table, const char16_t* name) {
     auto& e = engine();
     Table* t = table ? table_by_name(from_ptr(table)) : nullptr;
-    if (table && !t) return fail(E_SCHEMA, u("Table ") + from_ptr(table) + u(" not found"));
+    if (table && !t) return table_not_found(from_ptr(table));
     size_t before = e.indexes.size();
     std::erase_if(e.indexes, [&](const Index& ix) { return ix.name == from_ptr(name) && (!t || ix.table == t->handle); });
     if (before == e.indexes.size()) return fail(E_INDEX_NOT_FOUND, u("Index ") + from_ptr(name) + u(" not found"));
@@ -365,7 +367,7 @@ STAR_EXPORT uint32_t star_drop_index_by_name(MetalayerContext, const char16_t* n
 STAR_EXPORT uint32_t star_alter_table_add_columns(MetalayerContext, const char16_t* table, const StarColumnDefinitionNames* defs, uint64_t* new_layout) {
     LOCK;
     Table* t = table_by_name(from_ptr(table));
-    if (!t) return fail(E_SCHEMA, u("Table ") + from_ptr(table) + u(" not found"));
+    if (!t) return table_not_found(from_ptr(table));
     std::vector<Column> cols;
     uint32_t r = read_columns(defs, cols, t->name);
     if (r) return r;
@@ -384,7 +386,7 @@ STAR_EXPORT uint32_t star_alter_table_add_columns(MetalayerContext, const char16
 STAR_EXPORT uint32_t star_alter_table_drop_column_by_names(MetalayerContext, const char16_t* table, const char16_t* column, uint64_t* new_layout) {
     LOCK;
     Table* t = table_by_name(from_ptr(table));
-    if (!t) return fail(E_SCHEMA, u("Table ") + from_ptr(table) + u(" not found"));
+    if (!t) return table_not_found(from_ptr(table));
     int i = column_index(*t, from_ptr(column));
     if (i < 3 || t->cols[i].owner != t->handle)
         return fail(E_SCHEMA, u("Table ") + t->name + u(" declares no column ") + from_ptr(column));
@@ -405,7 +407,7 @@ STAR_EXPORT uint32_t star_alter_table_drop_column_by_names(MetalayerContext, con
 STAR_EXPORT uint32_t star_rename_table(MetalayerContext, const char16_t* table, const char16_t* new_name) {
     LOCK;
     Table* t = table_by_name(from_ptr(table));
-    if (!t) return fail(E_SCHEMA, u("Table ") + from_ptr(table) + u(" not found"));
+    if (!t) return table_not_found(from_ptr(table));
     if (table_by_name(from_ptr(new_name))) return fail(E_SCHEMA, u("Table ") + from_ptr(new_name) + u(" already exists"));
     for (auto& [h, other] : engine().tables)
         for (auto& c : other.cols)
