@@ -78,6 +78,7 @@ namespace Starcounter.SqlProcessor
                             SqlStatement.Check(ScDbMetalayer.star_crud_GetTypeId(Context, table, out var existing));
                             if (existing != 0)
                                 throw ErrorCodes.ErrorCode.ToException(4177, $"Table {table} already exists.");
+                            CheckTypes(columns, table);
                             SqlStatement.Check(ScDbMetalayer.star_create_table_by_names(Context, table, null, columns.ToArray(), out _));
                         };
                     }
@@ -107,7 +108,11 @@ namespace Starcounter.SqlProcessor
                     {
                         p.Accept("column");
                         var columns = new[] { Column(p), new StarColumnDefinitionNames() };
-                        run = () => SqlStatement.Check(ScDbMetalayer.star_alter_table_add_columns(Context, table, columns, out _));
+                        run = () =>
+                        {
+                            CheckTypes(columns, table);
+                            SqlStatement.Check(ScDbMetalayer.star_alter_table_add_columns(Context, table, columns, out _));
+                        };
                     }
                     else
                     {
@@ -137,6 +142,20 @@ namespace Starcounter.SqlProcessor
         /// A bound type's full name for a short one; otherwise the name as given.
         /// </summary>
         private static string TableName(string name) => Schema.Resolve(name)?.Name ?? name;
+
+        /// <summary>
+        /// Refuses a column type that is neither primitive, nor a table, nor the table
+        /// <paramref name="self"/> that the statement creates or alters.
+        /// </summary>
+        private static void CheckTypes(IEnumerable<StarColumnDefinitionNames> columns, string self)
+        {
+            foreach (var c in columns.Where(c => c.type_name != null && c.type_name != self))
+            {
+                SqlStatement.Check(ScDbMetalayer.star_crud_GetTypeId(Context, c.type_name, out var existing));
+                if (existing == 0)
+                    throw ErrorCodes.ErrorCode.ToException(4177, $"Type {c.type_name} of column {c.name} not found");
+            }
+        }
 
         private static StarColumnDefinitionNames Column(SqlParser p)
         {

@@ -271,7 +271,7 @@ STAR_EXPORT void free_continuation_handle(void*) {}
 STAR_EXPORT uint32_t star_init_metalayer(MetalayerContext) { return OK; }
 STAR_EXPORT uint64_t star_get_metaschema_version() { return 1; }
 
-static uint32_t read_columns(const StarColumnDefinitionNames* defs, std::vector<Column>& cols, const ustr& self) {
+static uint32_t read_columns(const StarColumnDefinitionNames* defs, std::vector<Column>& cols) {
     for (; defs && defs->name; ++defs) {
         Column c;
         c.name = defs->name;
@@ -280,8 +280,6 @@ static uint32_t read_columns(const StarColumnDefinitionNames* defs, std::vector<
         if (c.type == T_REF) c.ref_table = from_ptr(defs->type_name);
         if (c.type < T_STRING || c.type > T_BOOL || c.type == 9)
             return fail(E_BAD_TYPE, u("Column ") + c.name + u(" has no supported type"));
-        if (c.type == T_REF && c.ref_table != self && !table_by_name(c.ref_table))
-            return fail(E_SCHEMA, u("Type ") + c.ref_table + u(" of column ") + c.name + u(" not found"));
         cols.push_back(c);
     }
     return OK;
@@ -290,7 +288,7 @@ static uint32_t read_columns(const StarColumnDefinitionNames* defs, std::vector<
 STAR_EXPORT uint32_t star_create_table_by_names(MetalayerContext, const char16_t* name, const char16_t* base, const StarColumnDefinitionNames* defs, uint16_t* layout) {
     LOCK;
     std::vector<Column> cols;
-    uint32_t r = read_columns(defs, cols, from_ptr(name));
+    uint32_t r = read_columns(defs, cols);
     return r ? r : create_table(from_ptr(name), from_ptr(base), cols, *layout);
 }
 
@@ -369,7 +367,7 @@ STAR_EXPORT uint32_t star_alter_table_add_columns(MetalayerContext, const char16
     Table* t = table_by_name(from_ptr(table));
     if (!t) return table_not_found(from_ptr(table));
     std::vector<Column> cols;
-    uint32_t r = read_columns(defs, cols, t->name);
+    uint32_t r = read_columns(defs, cols);
     if (r) return r;
     for (auto& c : cols) {
         if (column_index(*t, c.name) >= 0) return fail(E_SCHEMA, u("Column ") + c.name + u(" already exists in ") + t->name);

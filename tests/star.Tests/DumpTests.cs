@@ -45,7 +45,7 @@ public class DumpTests
                 "CREATE TABLE Dump_Rows (Oid INTEGER PRIMARY KEY, TableName TEXT)",
                 "CREATE TABLE Dump_Values (Oid INTEGER, ColumnName TEXT, Value)",
                 "INSERT INTO Dump_Tables VALUES ('Zoo.Animal', NULL, 0), ('Zoo.Dog', 'Zoo.Animal', 1)",
-                "INSERT INTO Dump_Columns VALUES ('Zoo.Animal', 'Name', 'string', NULL, 1, 0), ('Zoo.Dog', 'Barks', 'bool', NULL, 0, 0)",
+                "INSERT INTO Dump_Columns VALUES ('Zoo.Animal', 'Name', 'string', NULL, 1, 0), ('Zoo.Animal', 'Pal', 'reference', 'Zoo.Dog', 1, 1), ('Zoo.Dog', 'Barks', 'bool', NULL, 0, 0)",
                 "INSERT INTO Dump_Rows VALUES (500, 'Zoo.Dog')",
                 "INSERT INTO Dump_Values VALUES (500, 'Name', 'Fido'), (500, 'Barks', 1)");
             command.ExecuteNonQuery();
