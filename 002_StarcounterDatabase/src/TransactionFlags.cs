@@ -36,7 +36,7 @@ namespace Starcounter.Database {
 		/// <remarks>
 		/// Use implicit transaction, i.e. run in implicit transaction scope.
 		/// </remarks>
-		Implicit = ReadOnly | (1 << 2),
+		Implicit = ReadOnly | (1 << 4),
 
 		/// <summary>
 		/// Manual commit of transaction.
