@@ -34,7 +34,7 @@ namespace DotnetStar
                 try
                 {
                     // The system column flag is passed to the lookup; the user column flag is
-                    // never read here.
+                    // read in Write.
                     view = db.GetTypeView(this.options.TableName, this.options.IncludeSystemColumns);
                 }
                 catch (NamedObjectNotFoundException)
@@ -63,6 +63,9 @@ namespace DotnetStar
         {
             foreach (IDatabasePropertyView pv in view.Properties)
             {
+                // System columns are the ones named with a leading "__".
+                if (!this.options.IncludeUserColumns && !pv.Name.StartsWith("__"))
+                    continue;
                 // A column counts as inherited when its table name differs from the requested
                 // name, compared with ordinal equality.
                 this.writer.Write(pv, view.Name, !view.Name.Equals(this.options.TableName));

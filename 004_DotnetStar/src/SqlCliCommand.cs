@@ -103,7 +103,13 @@ namespace DotnetStar
             }
             else
             {
-                sql = Prompt.GetString("sql>");
+                // Read here, as the prompt gives null for an empty line too; an empty line prompts
+                // again, and only end of input gives null.
+                do
+                {
+                    console.Write("sql> ");
+                    sql = console.In.ReadLine();
+                } while (sql == string.Empty);
             }
 
             return sql != null;

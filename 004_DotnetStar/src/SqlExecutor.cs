@@ -70,6 +70,8 @@ namespace DotnetStar
             // A null enumerator yields no header row at all, not just zero value rows.
             if (enumerator == null)
                 return emptyResult;
+            // Disposed on return, also when a result item is rejected while the rows are read.
+            using var resultEnumerator = enumerator;
             
             IEnumerable<string> header = GetQueryResultHeader(result.Columns);
             IEnumerable<object[]> rows = GetQueryResultRows(db, enumerator, result.Columns);

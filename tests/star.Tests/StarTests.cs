@@ -86,9 +86,10 @@ public class StarTests
     {
         using var star = WithDatabase("CREATE TABLE Shop.Item (Name string, Qty long NOT NULL)\nCREATE INDEX Item_Name ON Shop.Item (Name)\n");
         Assert.Equal(new[] { "Name string True False", "Qty long False False" }, Lines(star.Run(null, "info", "table", "db", "Shop.Item").Out));
-        var all = Lines(star.Run(null, "info", "table", "db", "Shop.Item", "-s", "-i", "-f", "ctnib").Out);
+        var all = Lines(star.Run(null, "info", "table", "db", "Shop.Item", "-u", "-s", "-i", "-f", "ctnib").Out);
         Assert.Equal("__type_id ulong False True Starcounter.Internal.Metadata.MotherOfAllLayouts", all.Last());
         Assert.Equal(5, all.Length);
+        Assert.Equal(all.Skip(2).Select(l => l.Split(' ')[0]), Lines(star.Run(null, "info", "table", "db", "Shop.Item", "-s", "-i", "-f", "c").Out));
         var missing = star.Run(null, "info", "table", "db", "Nope");
         Assert.Equal((1, "Table \"Nope\" not found"), (missing.Exit, missing.Error.Trim()));
         Assert.Equal(new[] { "Name Shop.Item" }, Lines(star.Run(null, "info", "index", "db", "Item_Name").Out));
