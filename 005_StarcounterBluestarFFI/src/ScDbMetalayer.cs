@@ -522,7 +522,7 @@ namespace Starcounter.BluestarFFI
 		// uint32_t star_table_ref_by_incomplete_reverse_uid(MetalayerContext* context, const char* incomplete_reverse_uid, ULONG_PTR* table_oid, ULONG_PTR* table_ref);
 		[DllImport (metalayerDll, EntryPoint = "star_table_ref_by_incomplete_reverse_uid")]
 		public static extern uint star_table_ref_by_incomplete_reverse_uid (MetalayerContext context,
-				[MarshalAs (UnmanagedType.LPWStr)] string incomplete_reverse_uid,
+				[MarshalAs (UnmanagedType.LPStr)] string incomplete_reverse_uid,
 				out ulong table_oid,
 				out ulong table_ref);
 
@@ -530,7 +530,7 @@ namespace Starcounter.BluestarFFI
 		[DllImport (metalayerDll, EntryPoint = "star_setspec_name_by_table_incomplete_reverse_uid")]
 		public static extern uint star_setspec_name_by_table_incomplete_reverse_uid (
 				MetalayerContext context,
-				[MarshalAs (UnmanagedType.LPWStr)] string incomplete_reverse_uid,
+				[MarshalAs (UnmanagedType.LPStr)] string incomplete_reverse_uid,
 				out IntPtr /* StarString* */ name);
 
 
@@ -546,7 +546,7 @@ namespace Starcounter.BluestarFFI
 		[DllImport (metalayerDll, EntryPoint = "star_drop_tables_by_names")]
 		public static extern uint star_drop_tables_by_names (
 					MetalayerContext context,
-					out IntPtr /* const StarString** */ full_table_names,
+					IntPtr /* const StarString** */ full_table_names,
 					bool cascade_inheritance,
 					bool ignore_references);
 
