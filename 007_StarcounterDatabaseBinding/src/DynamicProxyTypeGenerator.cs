@@ -71,7 +71,7 @@ namespace Starcounter.Database.Binding
             // We build a table of the polymorphism graph in order to
             // be able to reconstruct the polymorphism in the dynamic mappings
 
-            var builder = userDefinedTypes.ToDictionary(k => k.Key.Name, v => v.Key.BaseType?.FullName);
+            var builder = userDefinedTypes.ToDictionary(k => k.Key.FullName, v => v.Key.BaseType?.FullName);
 
             // Add throws if a view name equals an existing key.
             foreach (var view in viewsOfUndefinedTypes)

@@ -60,7 +60,7 @@ namespace Starcounter.Database.Binding
         {
             // Fields must be defined before the configuration is made, since every emitter reads
             // them.
-            _typeBuilder = _moduleBuilder.DefineType(_moduleBuilder.Assembly.GetName()?.ToString() + "." + ImplName + "_Impl",
+            _typeBuilder = _moduleBuilder.DefineType(_moduleBuilder.Assembly.GetName()?.Name + "." + ImplName + "_Impl",
                                                     TypeAttributes.Public | TypeAttributes.Sealed,
                                                     _generatable.Parent,
                                                     new Type[] { typeof(IDbProxy), typeof(IDatabaseContextAware) });

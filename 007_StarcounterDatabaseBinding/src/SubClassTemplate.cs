@@ -78,7 +78,7 @@ namespace Starcounter.Database.Binding
             }
             set
             {
-                DbCrud.SetLong(__oid, __dbRef, 22, value);
+                DbCrud.SetLong(__oid, __dbRef, 21, value);
             }
         }
 
