@@ -145,15 +145,17 @@ namespace Starcounter.Database.Data
         }
 
         /// <summary>
-        /// Setting an already signaled slot still releases the gate, so the gate count can exceed
-        /// the number of signaled slots.
+        /// Setting an already signaled slot does not release the gate again, so the gate count
+        /// stays the number of signaled slots.
         /// </summary>
         public void Set(int index)
         {
             TaskCompletionSource<int> onSignaled = null;
+            bool wasSignaled;
             lock (this)
             {
                 var element = _elements[index];
+                wasSignaled = element.Signaled;
                 element.Signaled = true;
                 onSignaled = element.OnSignaled;
                 element.OnSignaled = null;
@@ -161,7 +163,8 @@ namespace Starcounter.Database.Data
                 onSignaled?.SetResult(0);
             }
 
-            _gate.Release();
+            if (!wasSignaled)
+                _gate.Release();
         }
     }
 }

@@ -198,6 +198,16 @@ public class LibraryTests
     }
 
     [Fact]
+    public async Task AContextSlotSetTwiceIsTakenOnce()
+    {
+        var slots = new Starcounter.Database.Data.AutoResetEventArraySlim(2);
+        slots.Set(1);
+        slots.Set(1);
+        Assert.Equal(1, slots.WaitAny());
+        await Assert.ThrowsAsync<TimeoutException>(() => slots.WaitAnyAsync(0, default));
+    }
+
+    [Fact]
     public void ChangeTrackerListsTheChangesOfTheTransaction()
     {
         var (kept, gone) = t.Transact(d => (d.GetOid(d.Insert<Person>()), d.GetOid(d.Insert<Person>())));
