@@ -37,6 +37,7 @@ namespace Starcounter.Database.TestResources
         {
             process.Kill();
             process.WaitForExit();
+            process.Dispose();
         }
     }
 }

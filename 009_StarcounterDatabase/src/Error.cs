@@ -15,8 +15,8 @@ namespace Starcounter.Database
         }
 
         /// <summary>
-        /// Codes without a case here fall back to a plain StarcounterException, and msg is then
-        /// dropped.
+        /// Codes without a case here fall back to a plain StarcounterException, which keeps msg
+        /// after the code's text when one is given.
         /// </summary>
         static StarcounterException Factory(uint code, string msg = null)
         {
@@ -28,7 +28,7 @@ namespace Starcounter.Database
                 case 10002: return new DatabaseNotFoundException(msg);
                 case 4293: return new SystemInstanceNotAvailableException(msg);
             }
-            return new StarcounterException(code);
+            return msg != null ? new StarcounterException(msg, code) : new StarcounterException(code);
         }
 
         public static void Check(uint code)
