@@ -155,7 +155,7 @@ uint32_t create_table(const ustr& name, const ustr& base_name, const std::vector
 
 struct MetaDef { const char* name; const char* base; const char* cols; };
 
-// The [Database] classes of folder 011: "Name:type" with s string, l long, u ulong, b bool,
+// The [Database] classes of Starcounter.Database.Metadata: "Name:type" with s string, l long, u ulong, b bool,
 // r<Table> reference.
 static const MetaDef meta_defs[] = {
     {"Starcounter.Internal.Metadata.MotherOfAllLayouts", "", "__id:rStarcounter.Internal.Metadata.MotherOfAllLayouts;__setspecifier:s;__type_id:u"},

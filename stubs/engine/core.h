@@ -21,7 +21,7 @@ namespace star {
 
 typedef std::u16string ustr;
 
-// Primitive codes, as DbType (008) and the DbPrimitiveType rows have them.
+// Primitive codes, as DbType (Starcounter.Database.Data) and the DbPrimitiveType rows have them.
 enum : uint8_t { T_STRING = 1, T_BINARY = 2, T_LONG = 3, T_ULONG = 4, T_DECIMAL = 5, T_FLOAT = 6,
                  T_DOUBLE = 7, T_REF = 8, T_BOOL = 10 };
 
