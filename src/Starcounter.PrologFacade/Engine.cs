@@ -66,12 +66,11 @@ namespace Starcounter.PrologFacade
                 var arg = new PlTermV(6);
                 arg[0] = PlTerm.PlString(databaseId);
                 arg[1] = PlTerm.PlString(query);
-                var res = new PlTermV();
                 using (var q = new PlQuery("sql", "sql1", arg))
                 {
                     // Only the first solution is used; if sql1 has none, First throws
                     // InvalidOperationException, which is not turned into PlLibException.
-                    res = q.Solutions.First();
+                    var res = q.Solutions.First();
                     result_processor(
                         new Term(res[2]),
                         new Term(res[3]),

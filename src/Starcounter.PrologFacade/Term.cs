@@ -4,7 +4,7 @@ namespace Starcounter.PrologFacade
 {
     public class Term
     {
-        SbsSW.SwiPlCs.PlTerm term;
+        PlTerm term;
 
         public Term(PlTerm t)
         {
