@@ -29,7 +29,7 @@ namespace DotnetStar
         {
             // The folder is built from the resolved path, while the connection string keeps the
             // directory as given.
-            StarDatabaseFolder folder = new StarDatabaseFolder((this.options.PathResolver.Resolve(this.options.DatabaseDirectory, null)));
+            StarDatabaseFolder folder = new StarDatabaseFolder(this.options.PathResolver.Resolve(this.options.DatabaseDirectory, null));
             string databaseName = folder.DefaultDatabaseName;
             DbConnectionStringBuilder stringBuilder = new DbConnectionStringBuilder();
             stringBuilder.Add("Database", this.options.DatabaseDirectory);
@@ -44,12 +44,12 @@ namespace DotnetStar
             // Resolving the transactor makes sure the database is started before the instance info
             // is read.
             provider.GetRequiredService<ITransactor>();
-            CleanCommand service = new CleanCommand(options.Context);
+            CleanCommand clean = new CleanCommand(options.Context);
             // The instance UUID of the running database is passed to the clean command.
             Guid uuid = provider.GetRequiredService<IDatabaseInfo>().GenerateInstanceInfo().Uuid;
             try
             {
-                service.Execute(folder, databaseName, uuid);
+                clean.Execute(folder, databaseName, uuid);
             }
             catch (Exception ex)
             {

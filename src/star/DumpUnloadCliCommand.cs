@@ -22,7 +22,7 @@ namespace DotnetStar
         {
             // Both paths are made absolute against the current directory before being handed to
             // the dump program.
-            return Dump.Main(new[] { DumpUnloadArgument, "--database", Path.GetFullPath(this.context.DatabasePath), "--file", Path.GetFullPath(this.context.FilePath)});
+            return Dump.Main(new[] { DumpUnloadArgument, UnloadReloadContext.DumpDatabaseArgument, Path.GetFullPath(this.context.DatabasePath), UnloadReloadContext.DumpFileArgument, Path.GetFullPath(this.context.FilePath)});
         }
     }
 }

@@ -32,9 +32,9 @@ namespace DotnetStar
                 .Option("-i|--inherited", "Include base table indexes (when listing indexes of table)", (o, t) => t.IncludeBaseTableIndexes = o.HasValue());
 
             formatting = indexCommand.FormatOption(
-                    ('i', "Name of the index"),
-                    ('t', "Name of the table the index is defined on"),
-                    ('u', "If the index is unique")
+                    (ListIndexFormat.Name, "Name of the index"),
+                    (ListIndexFormat.TableName, "Name of the table the index is defined on"),
+                    (ListIndexFormat.Uniqueness, "If the index is unique")
                 );
         }
 

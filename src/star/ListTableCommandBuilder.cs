@@ -27,8 +27,8 @@ namespace DotnetStar
                     (o, t) => t.IncludeSystemTables = o.HasValue());
 
             this.formatting = listTable.FormatOption(
-                ('t', "Name of the table"),
-                ('b', "Name of the base table")
+                (ListTableFormat.Name, "Name of the table"),
+                (ListTableFormat.Base, "Name of the base table")
             );
         }
 

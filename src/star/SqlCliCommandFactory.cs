@@ -31,7 +31,7 @@ namespace DotnetStar
                 // += appends the original arguments after any assembly path. When there is no
                 // assembly path, the arguments begin with a leading space.
                 startInfo.Arguments += $" {ArgumentEscaper.EscapeAndConcatenate(args)}";
-                startInfo.Environment.Add("STAR_REPL_MODE", 1.ToString());
+                startInfo.Environment.Add("STAR_REPL_MODE", "1");
 
                 return new ChildProcessCliCommand(options, console, startInfo, sqlValidator);
             }

@@ -76,15 +76,15 @@ namespace DotnetStar
             IEnumerable<string> header = GetQueryResultHeader(result.Columns);
             IEnumerable<object[]> rows = GetQueryResultRows(db, enumerator, result.Columns);
 
-            var s = new List<object[]>();
+            var output = new List<object[]>();
 
             // With no columns, no header row is added, so the first element is then a value row.
             if (header.Any())
-                s.Add(header.OfType<object>().ToArray());
+                output.Add(header.OfType<object>().ToArray());
             
-            s.AddRange(rows);
+            output.AddRange(rows);
             
-            return s;
+            return output;
         }
         
         /// <summary>
@@ -141,7 +141,7 @@ namespace DotnetStar
                 {
                     // A non-row item is a single scalar, so it is converted against the first
                     // column only and becomes a one-element row.
-                    var v = CovertColumnValue(db, columns.First(), val);
+                    var v = ConvertColumnValue(db, columns.First(), val);
                     row = new object[] { v };
                 }
 
@@ -161,14 +161,14 @@ namespace DotnetStar
             {
                 ISqlResultColumn c = columns[i];
                 var v = obj.GetValue(i);                                
-                v = CovertColumnValue(db, c, v);
+                v = ConvertColumnValue(db, c, v);
                 result.Add(v);
             }
 
             return result.ToArray();
         }
 
-        protected virtual dynamic CovertColumnValue(IDatabaseContext db, ISqlResultColumn column, object value)
+        protected virtual dynamic ConvertColumnValue(IDatabaseContext db, ISqlResultColumn column, object value)
         {
             // Database objects are replaced by their object id so rows hold only plain values.
             if (value is IDbProxy p)

@@ -21,14 +21,11 @@ namespace DotnetStar
         /// </summary>
         public bool IsTerminatingQuery(string query)
         {
-            string sql;
-
             if (string.IsNullOrWhiteSpace(query))
                 return false;
 
-            bool sqlStarted = false;
-            sql = query.TrimStart();
-            sqlStarted |= DmlQueryStartsWith.Any(x => sql.StartsWith(x, StringComparison.OrdinalIgnoreCase));
+            string sql = query.TrimStart();
+            bool sqlStarted = DmlQueryStartsWith.Any(x => sql.StartsWith(x, StringComparison.OrdinalIgnoreCase));
 
             if (sqlStarted)
             {
