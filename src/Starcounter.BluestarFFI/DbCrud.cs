@@ -41,7 +41,7 @@ namespace Starcounter.BluestarFFI
             CheckError(metalayer_error);
 
             // Any non-zero stored value reads as true, not just 1.
-            return embeddedValue == 0 ? false : true;
+            return embeddedValue != 0;
         }
 
         public static void SetBool(ulong dbId, ulong dbRef, ulong crudHandle, bool value)
@@ -64,7 +64,7 @@ namespace Starcounter.BluestarFFI
                 return null;
             }
 
-            return embeddedValue == 0 ? false : true;
+            return embeddedValue != 0;
         }
 
         public static void SetNullableBool(ulong dbId, ulong dbRef, ulong crudHandle, Nullable<bool> value)
@@ -185,9 +185,7 @@ namespace Starcounter.BluestarFFI
 
             // Stored ticks are always interpreted as UTC, regardless of the Kind the value had
             // when written.
-            DateTime value = DateTimeFromTicks(embeddedValue);
-
-            return value;
+            return DateTimeFromTicks(embeddedValue);
         }
 
         public static void SetDateTime(ulong dbId, ulong dbRef, ulong crudHandle, DateTime value)
@@ -211,9 +209,7 @@ namespace Starcounter.BluestarFFI
                 return null;
             }
 
-            DateTime value = DateTimeFromTicks(embeddedValue);
-
-            return value;
+            return DateTimeFromTicks(embeddedValue);
         }
 
         public static void SetNullableDateTime(ulong dbId, ulong dbRef, ulong crudHandle, Nullable<DateTime> value)
@@ -240,9 +236,7 @@ namespace Starcounter.BluestarFFI
             uint metalayer_error = ScDbMetalayer.star_crud_ReadDecimal(_context, crudHandle, dbId, dbRef, out embeddedX6Value);
             CheckError(metalayer_error);
 
-            Decimal value = ConvertX6ToSystemDecimal(embeddedX6Value);
-
-            return value;
+            return ConvertX6ToSystemDecimal(embeddedX6Value);
         }
 
         public static void SetDecimal(ulong dbId, ulong dbRef, ulong crudHandle, decimal value)
@@ -267,9 +261,7 @@ namespace Starcounter.BluestarFFI
                 return null;
             }
 
-            Decimal value = ConvertX6ToSystemDecimal(embeddedValue);
-
-            return value;
+            return ConvertX6ToSystemDecimal(embeddedValue);
         }
 
         public static void SetNullableDecimal(ulong dbId, ulong dbRef, ulong crudHandle, Nullable<decimal> value, Func<decimal, Int64> convertDecimalToScDecimal)
@@ -564,9 +556,7 @@ namespace Starcounter.BluestarFFI
 
             // Reads a null-terminated UTF-16 string from engine memory; the engine keeps ownership
             // of that buffer and it is not freed here.
-            string value = Marshal.PtrToStringUni(intPtr);
-
-            return value;
+            return Marshal.PtrToStringUni(intPtr);
         }
 
         public static void SetString(ulong dbId, ulong dbRef, ulong crudHandle, string value)
@@ -798,7 +788,7 @@ namespace Starcounter.BluestarFFI
 
         private static Func<Int64, decimal> ConvertX6ToSystemDecimal = StaticCrudDependencies.Current.ConvertX6ToSystemDecimal;
 
-        public static void CreateKenelWithId(ulong dbId, out ulong dbRef, ulong crudHandle)
+        public static void CreateKernelWithId(ulong dbId, out ulong dbRef, ulong crudHandle)
         {
             // Unlike Create, the caller supplies the id and only the ref is returned by the
             // engine.
@@ -885,18 +875,14 @@ namespace Starcounter.BluestarFFI
 
         private static DateTime DateTimeFromTicks(ulong ticks)
         {
-            DateTime dateTime = new DateTime((Int64) ticks, DateTimeKind.Utc);
-
-            return dateTime;
+            return new DateTime((Int64) ticks, DateTimeKind.Utc);
         }
 
         private static UInt64 DateTimeToTicks(DateTime dateTime)
         {
             // Pre-1970 or any valid DateTime has non-negative ticks, so the cast to unsigned never
             // wraps.
-            UInt64 ticks = (UInt64) dateTime.ToUniversalTime().Ticks;
-
-            return ticks;
+            return (UInt64) dateTime.ToUniversalTime().Ticks;
         }
     }
 }

@@ -63,7 +63,7 @@ namespace Starcounter.BluestarFFI
 		/// </summary>
 		[DllImport (metalayerDll, EntryPoint = "star_crud_WriteBool", CallingConvention = CallingConvention.Cdecl)]
 		public static extern uint star_crud_WriteBool (MetalayerContext context,
-				UInt64 property_read_handle,
+				UInt64 property_write_handle,
 				UInt64 object_id,
 				UInt64 object_ref,
 				UInt64 value);
@@ -79,7 +79,7 @@ namespace Starcounter.BluestarFFI
 		
 		[DllImport (metalayerDll, EntryPoint = "star_crud_WriteULong", CallingConvention = CallingConvention.Cdecl)]
 		public static extern uint star_crud_WriteULong (MetalayerContext context,
-				UInt64 property_read_handle,
+				UInt64 property_write_handle,
 				UInt64 object_id,
 				UInt64 object_ref,
 				UInt64 value);
@@ -96,7 +96,7 @@ namespace Starcounter.BluestarFFI
 
 		[DllImport (metalayerDll, EntryPoint = "star_crud_WriteLong", CallingConvention = CallingConvention.Cdecl)]
 		public static extern uint star_crud_WriteLong (MetalayerContext context,
-				UInt64 property_read_handle,
+				UInt64 property_write_handle,
 				UInt64 object_id,
 				UInt64 object_ref,
 				Int64 value);
@@ -120,7 +120,7 @@ namespace Starcounter.BluestarFFI
 		/// </summary>
 		[DllImport (metalayerDll, EntryPoint = "star_crud_WriteDecimal", CallingConvention = CallingConvention.Cdecl)]
 		public static extern uint star_crud_WriteDecimal (MetalayerContext context,
-				UInt64 property_read_handle,
+				UInt64 property_write_handle,
 				UInt64 object_id,
 				UInt64 object_ref,
 				Int64 value);
@@ -140,7 +140,7 @@ namespace Starcounter.BluestarFFI
 		
 		[DllImport (metalayerDll, EntryPoint = "star_crud_WriteFloat", CallingConvention = CallingConvention.Cdecl)]
 		public static extern uint star_crud_WriteFloat (MetalayerContext context,
-				UInt64 property_read_handle,
+				UInt64 property_write_handle,
 				UInt64 object_id,
 				UInt64 object_ref,
 				float value);
@@ -157,7 +157,7 @@ namespace Starcounter.BluestarFFI
 		
 		[DllImport (metalayerDll, EntryPoint = "star_crud_WriteDouble", CallingConvention = CallingConvention.Cdecl)]
 		public static extern uint star_crud_WriteDouble (MetalayerContext context,
-				UInt64 property_read_handle,
+				UInt64 property_write_handle,
 				UInt64 object_id,
 				UInt64 object_ref,
 				double value);
@@ -250,7 +250,7 @@ namespace Starcounter.BluestarFFI
 		/// </summary>
 		[DllImport (metalayerDll, EntryPoint = "star_crud_WriteBinary", CallingConvention = CallingConvention.Cdecl)]
 		public static extern uint star_crud_WriteBinary (MetalayerContext context,
-				UInt64 property_read_handle,
+				UInt64 property_write_handle,
 				UInt64 object_id,
 				UInt64 object_ref,
 				StarValue value);
@@ -269,7 +269,7 @@ namespace Starcounter.BluestarFFI
 		[DllImport (metalayerDll, EntryPoint = "star_crud_WriteRef", CallingConvention = CallingConvention.Cdecl)]
 		public static extern uint star_crud_WriteRef (
 				MetalayerContext context,
-				UInt64 property_read_handle,
+				UInt64 property_write_handle,
 				UInt64 object_id,
 				UInt64 object_ref,
 				UInt64 value_id,

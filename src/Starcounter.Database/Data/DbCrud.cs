@@ -353,7 +353,7 @@ namespace Starcounter.Database.Data {
         }
 
         public static void CreateWithId(ulong dbId, out ulong dbRef, ulong crudHandle) {
-            BluestarFFI.DbCrud.CreateKenelWithId(dbId, out dbRef, crudHandle);
+            BluestarFFI.DbCrud.CreateKernelWithId(dbId, out dbRef, crudHandle);
         }
 
         public static bool GetBool(ulong dbId, ulong dbRef, ulong crudHandle) => BluestarFFI.DbCrud.GetBool(dbId, dbRef, crudHandle);
