@@ -81,11 +81,6 @@ namespace Starcounter.Database
             // The message is not looked up by code here; postfix is appended after a space, so a
             // null postfix leaves a trailing space.
         }
-
-        /// <summary>The Starcounter error number</summary>
-        /// <value>The code</value>
-
-
     }
 }
 #pragma warning restore 1591
