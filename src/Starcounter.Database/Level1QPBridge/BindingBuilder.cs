@@ -15,11 +15,11 @@ namespace Starcounter.Database.Level1QPBridge {
         /// reflection. Every typed getter throws until a subclass overrides the ones its type
         /// supports.
         /// </summary>
-        private class ProperyBindingBase<T> : PropertyBinding {
+        private class PropertyBindingBase<T> : PropertyBinding {
             private Func<object, T> _accessor;
             private String _targetTypeName;
 
-            public ProperyBindingBase(DbTypeCode typeCode, MethodInfo accessor, String targetTypeName) {
+            public PropertyBindingBase(DbTypeCode typeCode, MethodInfo accessor, String targetTypeName) {
                 TypeCode = typeCode;
 
                 _targetTypeName = targetTypeName;
@@ -34,7 +34,7 @@ namespace Starcounter.Database.Level1QPBridge {
                     convert = Expression.Convert(getExpression, typeof(T));
                 }
 
-                this._accessor = (Func<object, T>)Expression.Lambda<Func<object, T>>(convert ?? getExpression, new[] { arg }).Compile();
+                this._accessor = Expression.Lambda<Func<object, T>>(convert ?? getExpression, new[] { arg }).Compile();
             }
 
             public override ITypeBinding TypeBinding {
@@ -120,7 +120,7 @@ namespace Starcounter.Database.Level1QPBridge {
         /// Each subclass overrides only the getters its value fits into without loss; any other
         /// getter keeps throwing NotImplementedException.
         /// </summary>
-        sealed class BinaryPropertyBinding : ProperyBindingBase<Binary?> {
+        sealed class BinaryPropertyBinding : PropertyBindingBase<Binary?> {
             public BinaryPropertyBinding(DbTypeCode typeCode, MethodInfo accessor, String targetTypeName)
                 : base(typeCode, accessor, targetTypeName) {
             }
@@ -130,7 +130,7 @@ namespace Starcounter.Database.Level1QPBridge {
             }
         }
 
-        sealed class BooleanPropertyBinding : ProperyBindingBase<Boolean?> {
+        sealed class BooleanPropertyBinding : PropertyBindingBase<Boolean?> {
             public BooleanPropertyBinding(DbTypeCode typeCode, MethodInfo accessor, String targetTypeName)
                 : base(typeCode, accessor, targetTypeName) {
             }
@@ -140,7 +140,7 @@ namespace Starcounter.Database.Level1QPBridge {
             }
         }
 
-        sealed class BytePropertyBinding : ProperyBindingBase<Byte?> {
+        sealed class BytePropertyBinding : PropertyBindingBase<Byte?> {
             public BytePropertyBinding(DbTypeCode typeCode, MethodInfo accessor, String targetTypeName)
                 : base(typeCode, accessor, targetTypeName) {
             }
@@ -201,7 +201,7 @@ namespace Starcounter.Database.Level1QPBridge {
             }
         }
 
-        sealed class DateTimePropertyBinding : ProperyBindingBase<DateTime?> {
+        sealed class DateTimePropertyBinding : PropertyBindingBase<DateTime?> {
             public DateTimePropertyBinding(DbTypeCode typeCode, MethodInfo accessor, String targetTypeName)
                 : base(typeCode, accessor, targetTypeName) {
             }
@@ -211,7 +211,7 @@ namespace Starcounter.Database.Level1QPBridge {
             }
         }
 
-        sealed class DecimalPropertyBinding : ProperyBindingBase<Decimal?> {
+        sealed class DecimalPropertyBinding : PropertyBindingBase<Decimal?> {
             public DecimalPropertyBinding(DbTypeCode typeCode, MethodInfo accessor, String targetTypeName)
                 : base(typeCode, accessor, targetTypeName) {
             }
@@ -220,7 +220,7 @@ namespace Starcounter.Database.Level1QPBridge {
             }
         }
 
-        sealed class DoublePropertyBinding : ProperyBindingBase<Double?> {
+        sealed class DoublePropertyBinding : PropertyBindingBase<Double?> {
             public DoublePropertyBinding(DbTypeCode typeCode, MethodInfo accessor, String targetTypeName)
                 : base(typeCode, accessor, targetTypeName) {
             }
@@ -230,7 +230,7 @@ namespace Starcounter.Database.Level1QPBridge {
             }
         }
 
-        sealed class Int16PropertyBinding : ProperyBindingBase<Int16?> {
+        sealed class Int16PropertyBinding : PropertyBindingBase<Int16?> {
             public Int16PropertyBinding(DbTypeCode typeCode, MethodInfo accessor, String targetTypeName)
                 : base(typeCode, accessor, targetTypeName) {
             }
@@ -261,7 +261,7 @@ namespace Starcounter.Database.Level1QPBridge {
             }
         }
 
-        sealed class Int32PropertyBinding : ProperyBindingBase<Int32?> {
+        sealed class Int32PropertyBinding : PropertyBindingBase<Int32?> {
             public Int32PropertyBinding(DbTypeCode typeCode, MethodInfo accessor, String targetTypeName)
                 : base(typeCode, accessor, targetTypeName) {
             }
@@ -280,7 +280,7 @@ namespace Starcounter.Database.Level1QPBridge {
             }
         }
 
-        sealed class Int64PropertyBinding : ProperyBindingBase<Int64?> {
+        sealed class Int64PropertyBinding : PropertyBindingBase<Int64?> {
             public Int64PropertyBinding(DbTypeCode typeCode, MethodInfo accessor, String targetTypeName)
                 : base(typeCode, accessor, targetTypeName) {
             }
@@ -290,7 +290,7 @@ namespace Starcounter.Database.Level1QPBridge {
             }
         }
 
-        sealed class ObjectPropertyBinding : ProperyBindingBase<Object> {
+        sealed class ObjectPropertyBinding : PropertyBindingBase<Object> {
             public ObjectPropertyBinding(DbTypeCode typeCode, MethodInfo accessor, String targetTypeName)
                 : base(typeCode, accessor, targetTypeName) {
             }
@@ -298,15 +298,15 @@ namespace Starcounter.Database.Level1QPBridge {
             protected override IObjectViewInternal DoGetObject(object obj) {
                 // Object properties must hold IDbProxy values; the cast throws for any other
                 // non-null value.
-                var irp = (IDbProxy)get(obj);
-                if (irp != null) {
-                    return CreateObjectProxyInternal(irp);
+                var proxy = (IDbProxy)get(obj);
+                if (proxy != null) {
+                    return CreateObjectProxyInternal(proxy);
                 }
                 return null;
             }
         }
 
-        sealed class SBytePropertyBinding : ProperyBindingBase<SByte?> {
+        sealed class SBytePropertyBinding : PropertyBindingBase<SByte?> {
             public SBytePropertyBinding(DbTypeCode typeCode, MethodInfo accessor, String targetTypeName)
                 : base(typeCode, accessor, targetTypeName) {
             }
@@ -344,7 +344,7 @@ namespace Starcounter.Database.Level1QPBridge {
 
         }
 
-        sealed class SinglePropertyBinding : ProperyBindingBase<Single?> {
+        sealed class SinglePropertyBinding : PropertyBindingBase<Single?> {
             public SinglePropertyBinding(DbTypeCode typeCode, MethodInfo accessor, String targetTypeName)
                 : base(typeCode, accessor, targetTypeName) {
             }
@@ -366,7 +366,7 @@ namespace Starcounter.Database.Level1QPBridge {
             }
         }
 
-        sealed class StringPropertyBinding : ProperyBindingBase<String> {
+        sealed class StringPropertyBinding : PropertyBindingBase<String> {
             public StringPropertyBinding(DbTypeCode typeCode, MethodInfo accessor, String targetTypeName)
                 : base(typeCode, accessor, targetTypeName) {
             }
@@ -376,7 +376,7 @@ namespace Starcounter.Database.Level1QPBridge {
             }
         }
 
-        sealed class UInt16PropertyBinding : ProperyBindingBase<UInt16?> {
+        sealed class UInt16PropertyBinding : PropertyBindingBase<UInt16?> {
             public UInt16PropertyBinding(DbTypeCode typeCode, MethodInfo accessor, String targetTypeName)
                 : base(typeCode, accessor, targetTypeName) {
             }
@@ -422,7 +422,7 @@ namespace Starcounter.Database.Level1QPBridge {
             }
         }
 
-        sealed class UInt32PropertyBinding : ProperyBindingBase<UInt32?> {
+        sealed class UInt32PropertyBinding : PropertyBindingBase<UInt32?> {
             public UInt32PropertyBinding(DbTypeCode typeCode, MethodInfo accessor, String targetTypeName)
                 : base(typeCode, accessor, targetTypeName) {
             }
@@ -451,7 +451,7 @@ namespace Starcounter.Database.Level1QPBridge {
             }
         }
 
-        sealed class UInt64PropertyBinding : ProperyBindingBase<UInt64?> {
+        sealed class UInt64PropertyBinding : PropertyBindingBase<UInt64?> {
             public UInt64PropertyBinding(DbTypeCode typeCode, MethodInfo accessor, String targetTypeName)
                 : base(typeCode, accessor, targetTypeName) {
             }
@@ -556,10 +556,10 @@ namespace Starcounter.Database.Level1QPBridge {
                 }
             }
 
-            private static PropertyBinding BuildPropertyBinding(PropertyDef propertyDef, int index, Type db_odbject_type) {
+            private static PropertyBinding BuildPropertyBinding(PropertyDef propertyDef, int index, Type dbObjectType) {
                 // If no matching public property exists, proxyProp is null and the next line
                 // throws NullReferenceException.
-                var proxyProp = db_odbject_type.GetProperty(propertyDef.Name, BindingFlags.Instance | BindingFlags.Public);
+                var proxyProp = dbObjectType.GetProperty(propertyDef.Name, BindingFlags.Instance | BindingFlags.Public);
                 PropertyBinding propertyBinding = CreateBindingForType(propertyDef.IsNullable, propertyDef.Type, proxyProp.GetGetMethod(), propertyDef.TargetTypeName);
                 // The data index is the storage column, while the index is the position in
                 // PropertyDefs; the two can differ.
@@ -585,8 +585,7 @@ namespace Starcounter.Database.Level1QPBridge {
         public static IObjectProxyInternal CreateObjectProxyInternal(IDbProxy realObject) {
             // The type binding is found from the low 16 bits of the object reference; for example
             // 0x12340005 looks up 5.
-            DatabaseClassImpl databaseClass = new DatabaseClassImpl(realObject, Bindings.GetTypeBinding((int)realObject.DbGetReference() & 0xFFFF));
-            return databaseClass;
+            return new DatabaseClassImpl(realObject, Bindings.GetTypeBinding((int)realObject.DbGetReference() & 0xFFFF));
         }
 
         /// <summary>

@@ -55,10 +55,10 @@ namespace Starcounter.Database.Level1QPBridge
         {
             // Only on_index_updated is filled in. Every other callback field keeps its default
             // value.
-            var any       = default(StarSystemCallbacks);
-            any.on_index_updated = Marshal.GetFunctionPointerForDelegate(_onIndexUpdated);
+            var callbacks = default(StarSystemCallbacks);
+            callbacks.on_index_updated = Marshal.GetFunctionPointerForDelegate(_onIndexUpdated);
 
-            Error.Check(ScCoreDb.star_set_system_callbacks(ref any));
+            Error.Check(ScCoreDb.star_set_system_callbacks(ref callbacks));
         }
 
         /// <summary>
@@ -177,7 +177,7 @@ namespace Starcounter.Database.Level1QPBridge
                 }
                 else
                 {
-                    propNullable = propType.GetTypeInfo().IsValueType ? false : true;
+                    propNullable = !propType.GetTypeInfo().IsValueType;
                 }
 
                 // Enums are looked up by their underlying type.
@@ -185,16 +185,16 @@ namespace Starcounter.Database.Level1QPBridge
 
                 if (!_primitiveTypeCodes.TryGetValue(propType, out propDbType))
                 {
-                    return new ValueTuple<DbTypeCode?, string, bool>(null, null, false);
+                    return (null, null, false);
                 }
             }
 
-            return new ValueTuple<DbTypeCode?, string, bool>(propDbType, propSpecification, propNullable);
+            return (propDbType, propSpecification, propNullable);
         }
 
         /// <summary>
-        /// Gatjer all property definitions of all types form all ProxyFactroy objects that act on types in the type chains. 
-        /// Propertie names are mapped to table columns. 
+        /// Gather all property definitions of all types from all ProxyFactory objects that act on types in the type chains.
+        /// Property names are mapped to table columns.
         /// </summary>
         static void GatherColumnAndPropertyDefs(Type dbType, Type proxyType, List<ColumnDef> columnDefs, List<PropertyDef> propertyDefs, bool inherited = false)
         {
@@ -241,7 +241,7 @@ namespace Starcounter.Database.Level1QPBridge
         /// </summary>
         private static StarLayoutInfo QueryMetadataForLayoutInfo(string name)
         {
-            ushort handle = (ushort)Db.Sql<ushort>($"SELECT LayoutHandle FROM Starcounter.Metadata.RawView r WHERE r.FullName = ?", name).First();
+            ushort handle = Db.Sql<ushort>("SELECT LayoutHandle FROM Starcounter.Metadata.RawView r WHERE r.FullName = ?", name).First();
 
             var error = ScCoreDb.stari_context_get_layout_info(
                 StaticDependencies.Current.ThreadData.ContextHandle,
@@ -275,7 +275,7 @@ namespace Starcounter.Database.Level1QPBridge
                 StaticDependencies.Current.ThreadData.ContextHandle,
                 token,
                 ref count,
-                out var layout_info_hack);
+                out var layout_info);
 
             if (error != 0)
             {
@@ -292,10 +292,10 @@ namespace Starcounter.Database.Level1QPBridge
             if (count > 1)
             {
                 // There are more than 1 versions of this table, (multiple copies in memory). 
-                layout_info_hack = QueryMetadataForLayoutInfo(name);
+                layout_info = QueryMetadataForLayoutInfo(name);
             }
 
-            return TableDef.ConstructTableDef(layout_info_hack, false);
+            return TableDef.ConstructTableDef(layout_info, false);
         }
 
         private static void InvalidateCache(ulong generation)
@@ -311,7 +311,7 @@ namespace Starcounter.Database.Level1QPBridge
         private static TypeDef TypeDefFromType(Type dbType, Type proxyType)
         {
             Type baseType = dbType.GetTypeInfo().BaseType;
-            string baseSpecification = (ProxyMap.Instance.ContainsType(baseType)) ? baseType.FullName : null;
+            string baseSpecification = ProxyMap.Instance.ContainsType(baseType) ? baseType.FullName : null;
 
             List<ColumnDef> columnDefs = new List<ColumnDef>();
             List<PropertyDef> propertyDefs = new List<PropertyDef>();
@@ -335,10 +335,7 @@ namespace Starcounter.Database.Level1QPBridge
 
             var typeLoader = new TypeLoader(dbType);
             var typeDef = new TypeDef(dbType.FullName, baseSpecification, propertyDefArr, typeLoader, tableDef, columnTypes);
-            typeDef.UseOnlyFullNamespaceSqlName = false;
-
-            // This overwrites the false set just above. Only types from the
-            // Starcounter.Database.Metadata assembly keep true.
+            // Only types from the Starcounter.Database.Metadata assembly use only their full name.
             typeDef.UseOnlyFullNamespaceSqlName = dbType.GetTypeInfo().Assembly.GetName().Name == "Starcounter.Database.Metadata";
             return typeDef;
         }

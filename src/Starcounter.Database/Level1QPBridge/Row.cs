@@ -56,7 +56,7 @@ namespace Starcounter.Database.Level1QPBridge
         {
             var obj = _impl.GetObject(index);
             if (obj is null) return null;
-            if (obj is IObjectSurrogate surr) return (IDbProxy)surr.RealObject;
+            if (obj is IObjectSurrogate surrogate) return (IDbProxy)surrogate.RealObject;
             throw new NotSupportedException();
         }
 
@@ -94,19 +94,14 @@ namespace Starcounter.Database.Level1QPBridge
         /// </summary>
         public object GetValue(string propertyName)
         {
-            var value = _impl.GetValue(propertyName);
-            
-            value = this.UnwrapDynamicObjectSurrogate(value);
-            return value;
+            return this.UnwrapDynamicObjectSurrogate(_impl.GetValue(propertyName));
         }
 
         object ISqlResultRow.GetValue(int index) => GetValueByIndex(index);
 
         public object GetValueByIndex(int propertyIndex)
         {
-            var value = _impl.GetValue(propertyIndex);
-            value = this.UnwrapDynamicObjectSurrogate(value);
-            return value;
+            return this.UnwrapDynamicObjectSurrogate(_impl.GetValue(propertyIndex));
         }
         /// <summary>
         /// Surrogates are replaced by the database object they wrap. Other values, including null,
@@ -114,11 +109,11 @@ namespace Starcounter.Database.Level1QPBridge
         /// </summary>
         protected virtual object UnwrapDynamicObjectSurrogate(object value)
         {
-            var surr = value as IObjectSurrogate;
+            var surrogate = value as IObjectSurrogate;
 
-            if (surr != null)
+            if (surrogate != null)
             {
-                return (IDbProxy)surr.RealObject;
+                return (IDbProxy)surrogate.RealObject;
             }
             return value;
         }

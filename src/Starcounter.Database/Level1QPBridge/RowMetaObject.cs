@@ -1,4 +1,3 @@
-using Starcounter.Database.Level1QPBridge;
 using System.Dynamic;
 using System.Linq.Expressions;
 
@@ -17,9 +16,6 @@ namespace Starcounter.Database.Level1QPBridge
 
         public override DynamicMetaObject BindGetMember(GetMemberBinder binder)
         {
-            // Method to call.
-            string methodName = "GetValue";
-
             Expression[] parameters = 
             {
                 Expression.Constant(binder.Name)
@@ -30,7 +26,7 @@ namespace Starcounter.Database.Level1QPBridge
             return new DynamicMetaObject(
                 Expression.Call(
                     Expression.Convert(Expression, LimitType),
-                    typeof(Row).GetMethod(methodName),
+                    typeof(Row).GetMethod(nameof(Row.GetValue)),
                     parameters
                 ),
                 BindingRestrictions.GetTypeRestriction(Expression, LimitType)

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Starcounter.Binding;
-using Starcounter.Database.Level1QPBridge;
 using Starcounter.Query;
 
 namespace Starcounter.Database.Level1QPBridge

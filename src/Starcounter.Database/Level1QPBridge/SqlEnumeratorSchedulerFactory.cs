@@ -1,5 +1,4 @@
 using Starcounter.Database.Data;
-using Starcounter.Database.Level1QPBridge;
 using Starcounter.Query.Sql;
 using Starcounter.QueryProcessor.Interfaces;
 using System;
@@ -13,7 +12,7 @@ namespace Starcounter.Database.Level1QPBridge
     /// </summary>
     class SqlEnumeratorSchedulerFactory : ISqlEnumeratorSchedulerFactory
     {
-        public ISqlEnumeratorScheduler Scheduler => _schedulers.GetOrAdd(ThreadDataStub.CurrentContext, (ctx => new SqlEnumeratorScheduler(ctx)));
+        public ISqlEnumeratorScheduler Scheduler => _schedulers.GetOrAdd(ThreadDataStub.CurrentContext, ctx => new SqlEnumeratorScheduler(ctx));
         public GlobalQueryCache GlobalCache => _cache.Cache;
 
         private class SqlEnumeratorScheduler : ISqlEnumeratorScheduler

@@ -26,7 +26,7 @@ namespace Starcounter.Database.Level1QPBridge
         }
 
         public IReadOnlyList<ISqlResultColumn> Columns =>
-            impl_?.Columns.Select(c => (ISqlResultColumn)new SqlResultColumn(c.Key, c.Value)).ToList();
+            impl_?.Columns.Select(c => new SqlResultColumn(c.Key, c.Value)).ToList();
 
         QueryResultRowsImpl<T> impl_;
     }

@@ -17,12 +17,12 @@ namespace Starcounter.Database.Level1QPBridge
             // Null, empty and whitespace-only names all fail here.
             if (string.IsNullOrWhiteSpace(name))
             {
-                throw new ArgumentException("name");
+                throw new ArgumentException(nameof(name));
             }
 
             Name = name;
 
-            Type = type ?? throw new ArgumentNullException("type");
+            Type = type ?? throw new ArgumentNullException(nameof(type));
         }
     }
 }
