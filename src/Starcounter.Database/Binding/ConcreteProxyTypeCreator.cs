@@ -15,10 +15,10 @@ namespace Starcounter.Database.Binding
         public ConcreteProxyTypeCreator(TypeBindingContext typeBindingContext, ModuleBuilder moduleBuilder)
         {
             context = typeBindingContext ?? throw new ArgumentNullException(nameof(typeBindingContext));
-            builder = moduleBuilder ?? throw new ArgumentNullException(nameof(moduleBuilder));
+            Builder = moduleBuilder ?? throw new ArgumentNullException(nameof(moduleBuilder));
         }
 
-        public ModuleBuilder builder { get; }
+        public ModuleBuilder Builder { get; }
 
         /// <summary>
         /// The types sequence goes to SubClassBuilder alongside the abstract type, and the returned
@@ -27,7 +27,7 @@ namespace Starcounter.Database.Binding
         public Type CreateType(Type abstractType, IEnumerable<Type> types)
         {
             var generatableClassFromType = new GeneratableClassFromType(abstractType, context);
-            var subClassBuilder = new SubClassBuilder(context, builder, generatableClassFromType, types);
+            var subClassBuilder = new SubClassBuilder(context, Builder, generatableClassFromType, types);
             var subclassDefinition = subClassBuilder.Build();
             return subclassDefinition.GetFinalType();
         }

@@ -12,8 +12,8 @@ namespace Starcounter.Database.Binding
     /// </summary>
     internal class ConstructorEmitter : IIlCodeEmitter
     {
-        private static readonly MethodInfo _lookupReferenceMethod = typeof(DbImpl.Statics).GetMethod("LookupReference");
-        private static readonly MethodInfo _dbCrudCreateMethod = typeof(DbCrud).GetMethod("Create");
+        private static readonly MethodInfo _lookupReferenceMethod = typeof(DbImpl.Statics).GetMethod(nameof(DbImpl.Statics.LookupReference));
+        private static readonly MethodInfo _dbCrudCreateMethod = typeof(DbCrud).GetMethod(nameof(DbCrud.Create));
 
         private readonly EmitterConfiguration _config;
 
@@ -21,7 +21,7 @@ namespace Starcounter.Database.Binding
 
         public ConstructorEmitter(EmitterConfiguration config)
         {
-            _config = config ?? throw new System.ArgumentNullException(nameof(config));
+            _config = config ?? throw new ArgumentNullException(nameof(config));
         }
 
         public void Emit()
@@ -37,14 +37,14 @@ namespace Starcounter.Database.Binding
             var createHandle = _config.HandleRetriever.RetrieveCreateHandle();
 
             var gen = methodBuilder.GetILGenerator();
-            var jumpToLabel1 = gen.DefineLabel();
-            var jumpToLabel2 = gen.DefineLabel();
-            var jumpToLabel3 = gen.DefineLabel();
+            var createRecordLabel = gen.DefineLabel();
+            var givenRefLabel = gen.DefineLabel();
+            var storeRefLabel = gen.DefineLabel();
 
             //if (oid != 0)
             gen.Emit(OpCodes.Ldarg_1);
             // A zero oid means no existing record, so control jumps to the create path.
-            gen.Emit(OpCodes.Brfalse_S, jumpToLabel1);
+            gen.Emit(OpCodes.Brfalse_S, createRecordLabel);
 
             //this.oid = oid;
             gen.Emit(OpCodes.Ldarg_0);
@@ -56,18 +56,18 @@ namespace Starcounter.Database.Binding
             gen.Emit(OpCodes.Ldarg_2);
             // With a nonzero dbRef it is stored as given; with zero, the reference is looked up
             // from the oid. Both branches leave one ulong above 'this' for the shared Stfld.
-            gen.Emit(OpCodes.Brtrue_S, jumpToLabel2);
+            gen.Emit(OpCodes.Brtrue_S, givenRefLabel);
             gen.Emit(OpCodes.Ldarg_1);
             gen.Emit(OpCodes.Call, _lookupReferenceMethod);
 
             //else
-            gen.Emit(OpCodes.Br_S, jumpToLabel3);
-            gen.MarkLabel(jumpToLabel2);
+            gen.Emit(OpCodes.Br_S, storeRefLabel);
+            gen.MarkLabel(givenRefLabel);
 
             //this._dbRef = dbref;
             gen.Emit(OpCodes.Ldarg_2);
 
-            gen.MarkLabel(jumpToLabel3);
+            gen.MarkLabel(storeRefLabel);
             gen.Emit(OpCodes.Stfld, _config.DbRefField);
 
             //return
@@ -75,7 +75,7 @@ namespace Starcounter.Database.Binding
 
 
             //else
-            gen.MarkLabel(jumpToLabel1);
+            gen.MarkLabel(createRecordLabel);
             //this.oid = DbCrud.DbCrudCreate(out this.__dbRef, create);
             gen.Emit(OpCodes.Ldarg_0);
             // Field addresses are passed so Create can write the new oid and reference straight

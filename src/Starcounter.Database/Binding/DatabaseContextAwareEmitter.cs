@@ -13,7 +13,7 @@ namespace Starcounter.Database.Binding
     internal class DatabaseContextAwareEmitter : IIlCodeEmitter
     {
         private const string GlobalContextFieldName = "_<>__global_context";
-        private static PropertyInfo contextInterfaceProperty = typeof(IDatabaseContextAware).GetProperty("Context");
+        private static PropertyInfo contextInterfaceProperty = typeof(IDatabaseContextAware).GetProperty(nameof(IDatabaseContextAware.Context));
         private readonly EmitterConfiguration config;
         private readonly IDatabaseContext dbContext;
 
@@ -46,8 +46,8 @@ namespace Starcounter.Database.Binding
             // Runs on every creation event; until it runs, Context returns null.
             config.ConcreteProxyTypeCreated += (object s, ConcreteProxyTypeCreatedEventArgs e) =>
             {
-                var fi = e.ConcreteType.GetField(GlobalContextFieldName, BindingFlags.NonPublic | BindingFlags.Static);
-                fi.SetValue(null, dbContext);
+                var field = e.ConcreteType.GetField(GlobalContextFieldName, BindingFlags.NonPublic | BindingFlags.Static);
+                field.SetValue(null, dbContext);
             };
         }
     }

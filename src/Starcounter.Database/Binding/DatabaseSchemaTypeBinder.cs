@@ -238,9 +238,9 @@ namespace Starcounter.Database.Binding
             {
                 foreach (var illegalMember in illegalMembers)
                 {
-                    var message = Starcounter.ErrorCodes.ErrorCode.ToMessage(InvalidDatabaseClassDeclarationError,
+                    var message = ErrorCode.ToMessage(InvalidDatabaseClassDeclarationError,
                                                    "Type " + type.FullName + " defines unsupported property or field " + illegalMember.Name + ".");
-                    context.Log.LogError((string)message);
+                    context.Log.LogError(message);
                 }
                 throw CreateInvalidDatabaseClassException(InvalidDatabaseClassDeclarationError,
                     "Type " + type.FullName + " contains at least one property or field that is not supported. ");

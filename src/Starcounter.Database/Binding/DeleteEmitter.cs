@@ -12,7 +12,7 @@ namespace Starcounter.Database.Binding
     internal class DeleteEmitter : IIlCodeEmitter
     {
         private const MethodAttributes _methodAttributes = MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig | MethodAttributes.NewSlot | MethodAttributes.Virtual;
-        private static readonly MethodInfo _dbCrudDeleteMethod = typeof(DbCrud).GetMethod("Delete");
+        private static readonly MethodInfo _dbCrudDeleteMethod = typeof(DbCrud).GetMethod(nameof(DbCrud.Delete));
         private readonly EmitterConfiguration _config;
 
         public DeleteEmitter(EmitterConfiguration config)

@@ -71,13 +71,13 @@ namespace Starcounter.Database.Binding
             // We build a table of the polymorphism graph in order to
             // be able to reconstruct the polymorphism in the dynamic mappings
 
-            var builder = userDefinedTypes.ToDictionary(k => k.Key.FullName, v => v.Key.BaseType?.FullName);
+            var baseNames = userDefinedTypes.ToDictionary(k => k.Key.FullName, v => v.Key.BaseType?.FullName);
 
             // Add throws if a view name equals an existing key.
             foreach (var view in viewsOfUndefinedTypes)
-                builder.Add(view.Name, view.BaseName);
+                baseNames.Add(view.Name, view.BaseName);
 
-            var typeBaseTable = new System.Collections.ObjectModel.ReadOnlyDictionary<string, string>(builder);
+            var typeBaseTable = new System.Collections.ObjectModel.ReadOnlyDictionary<string, string>(baseNames);
 
             return new DatabaseTypeBuilder(this.builder, primitiveTypeTable, typeBaseTable);
         }

@@ -28,11 +28,10 @@ namespace Starcounter.Database.Binding
         /// </summary>
         private MethodInfo _dbEqualsMethod;
 
-        public EqualsEmitter(EmitterConfiguration config, MethodAttributes _publicMethodAttributes
-            = MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Final | MethodAttributes.HideBySig | MethodAttributes.Virtual)
+        public EqualsEmitter(EmitterConfiguration config, MethodAttributes publicMethodAttributes = _defaultPublicAttributes)
         {
-            _config = config ?? throw new System.ArgumentNullException(nameof(config));
-            _publicAttributes = _publicMethodAttributes;
+            _config = config ?? throw new ArgumentNullException(nameof(config));
+            _publicAttributes = publicMethodAttributes;
         }
 
         public void Emit()
@@ -69,7 +68,7 @@ namespace Starcounter.Database.Binding
                                         */
             gen.Emit(OpCodes.Brfalse_S, firstThenBranch);
             gen.Emit(OpCodes.Ldarg_1); // other
-            gen.Emit(OpCodes.Callvirt, typeof(IDbProxy).GetMethod("GetOid"));
+            gen.Emit(OpCodes.Callvirt, typeof(IDbProxy).GetMethod(nameof(IDbProxy.GetOid)));
             gen.Emit(OpCodes.Br_S, secondThenBranch);
             gen.MarkLabel(firstThenBranch);
             // A null other compares as oid 0, so a proxy with a zero oid equals null.

@@ -15,12 +15,12 @@ namespace Starcounter.Database.Binding
                                                             MethodAttributes.Family | MethodAttributes.HideBySig |
                                                                 MethodAttributes.NewSlot | MethodAttributes.Virtual;
 
-        static readonly MethodInfo dbCrudGetTypeIdMethod = typeof(DbCrud).GetMethod("GetTypeId");
+        static readonly MethodInfo dbCrudGetTypeIdMethod = typeof(DbCrud).GetMethod(nameof(DbCrud.GetTypeId));
         private readonly EmitterConfiguration _config;
 
         public GetClassMetadataEmitter(EmitterConfiguration config)
         {
-            _config = config ?? throw new System.ArgumentNullException(nameof(config));
+            _config = config ?? throw new ArgumentNullException(nameof(config));
         }
 
         public void Emit()
@@ -57,13 +57,13 @@ namespace Starcounter.Database.Binding
 
         private void EmitGetOid()
         {
-            var getOIdMetodbuilder = _config.TypeBuilder.DefineMethod("GetOid", _methodAttributes);
-            getOIdMetodbuilder.SetReturnType(typeof(ulong));
-            getOIdMetodbuilder.SetParameters(Type.EmptyTypes);
-            var getOIdG = getOIdMetodbuilder.GetILGenerator();
-            getOIdG.Emit(OpCodes.Ldarg_0);
-            getOIdG.Emit(OpCodes.Ldfld, _config.OidField);
-            getOIdG.Emit(OpCodes.Ret);
+            var getOidMethod = _config.TypeBuilder.DefineMethod("GetOid", _methodAttributes);
+            getOidMethod.SetReturnType(typeof(ulong));
+            getOidMethod.SetParameters(Type.EmptyTypes);
+            var getOidG = getOidMethod.GetILGenerator();
+            getOidG.Emit(OpCodes.Ldarg_0);
+            getOidG.Emit(OpCodes.Ldfld, _config.OidField);
+            getOidG.Emit(OpCodes.Ret);
         }
 
         private void EmitDbGetTypeId()

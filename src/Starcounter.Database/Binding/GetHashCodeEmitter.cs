@@ -20,11 +20,7 @@ namespace Starcounter.Database.Binding
         private readonly EmitterConfiguration _config;
         private readonly MethodAttributes _methodAttributes;
 
-        public GetHashCodeEmitter(EmitterConfiguration config, MethodAttributes attributes = MethodAttributes.FamANDAssem
-                                                                    | MethodAttributes.Family
-                                                                    | MethodAttributes.Final
-                                                                    | MethodAttributes.HideBySig
-                                                                    | MethodAttributes.Virtual)
+        public GetHashCodeEmitter(EmitterConfiguration config, MethodAttributes attributes = _defaultMethodAttributes)
         {
             _config = config ?? throw new ArgumentNullException(nameof(config));
             _methodAttributes = attributes;

@@ -31,7 +31,7 @@ namespace Starcounter.Database.Binding
             return transactor.Transact((db) =>
             {
                 ulong h;
-                StaticMetalayer.Check(Starcounter.BluestarFFI.ScDbMetalayer.star_crud_GetCreateHandle(GetContext(), _className, out h));
+                StaticMetalayer.Check(ScDbMetalayer.star_crud_GetCreateHandle(GetContext(), _className, out h));
                 return h;
             });
         }
@@ -41,7 +41,7 @@ namespace Starcounter.Database.Binding
             return transactor.Transact((db) =>
             {
                 ulong h;
-                StaticMetalayer.Check(Starcounter.BluestarFFI.ScDbMetalayer.star_crud_GetDeleteHandle(GetContext(), _className, out h));
+                StaticMetalayer.Check(ScDbMetalayer.star_crud_GetDeleteHandle(GetContext(), _className, out h));
                 return h;
             });
         }
@@ -54,7 +54,7 @@ namespace Starcounter.Database.Binding
             return transactor.Transact((db) =>
             {
                 ulong h;
-                StaticMetalayer.Check(Starcounter.BluestarFFI.ScDbMetalayer.star_crud_GetPropertyHandle(GetContext(), _className, propertyName, out h));
+                StaticMetalayer.Check(ScDbMetalayer.star_crud_GetPropertyHandle(GetContext(), _className, propertyName, out h));
                 return h;
             });
         }

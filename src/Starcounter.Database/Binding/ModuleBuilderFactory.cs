@@ -17,8 +17,7 @@ namespace Starcounter.Database.Binding
             AssemblyName assemblyName = new AssemblyName(typeof(ModuleBuilderFactory).Assembly.GetName().Name + '.' + DefaultAssemblyName);
             // Run access builds an assembly that can execute but cannot be saved.
             AssemblyBuilder builtAssembly = AssemblyBuilder.DefineDynamicAssembly(assemblyName, AssemblyBuilderAccess.Run);
-            ModuleBuilder module = builtAssembly.DefineDynamicModule(assemblyName.FullName);
-            return module;
+            return builtAssembly.DefineDynamicModule(assemblyName.FullName);
         }
     }
 }

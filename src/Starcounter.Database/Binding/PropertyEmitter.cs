@@ -17,7 +17,7 @@ namespace Starcounter.Database.Binding
 
         public PropertyEmitter(EmitterConfiguration config, IGeneratableClass generatable, IPropertyHandler propertyHandler)
         {
-            _config = config ?? throw new ArgumentNullException(nameof(_config));
+            _config = config ?? throw new ArgumentNullException(nameof(config));
             _generatable = generatable ?? throw new ArgumentNullException(nameof(generatable));
             _propertyHandler = propertyHandler ?? throw new ArgumentNullException(nameof(propertyHandler));
         }
@@ -48,7 +48,7 @@ namespace Starcounter.Database.Binding
 
             // Accessor names and attributes are taken from the declared property so they override
             // the parent's members.
-            var getMethodBuilder = _config.TypeBuilder.DefineMethod(propGetter.Name, fixAttribs(propGetter.Attributes), propInfo.Type, null);
+            var getMethodBuilder = _config.TypeBuilder.DefineMethod(propGetter.Name, FixAttributes(propGetter.Attributes), propInfo.Type, null);
             var getGen = getMethodBuilder.GetILGenerator();
             {
                 getGen.Emit(OpCodes.Ldarg_0); //this
@@ -62,7 +62,7 @@ namespace Starcounter.Database.Binding
                 getGen.Emit(OpCodes.Ret);
             }
 
-            var setMethodBuilder = _config.TypeBuilder.DefineMethod(propSetter.Name, fixAttribs(propSetter.Attributes), typeof(void), new Type[] { propInfo.Type });
+            var setMethodBuilder = _config.TypeBuilder.DefineMethod(propSetter.Name, FixAttributes(propSetter.Attributes), typeof(void), new Type[] { propInfo.Type });
             var setGen = setMethodBuilder.GetILGenerator();
             {
                 setGen.Emit(OpCodes.Ldarg_0); //this
@@ -83,6 +83,6 @@ namespace Starcounter.Database.Binding
         /// Clears Abstract and NewSlot so the accessor overrides the parent slot instead of hiding
         /// it, and adds Final to seal it.
         /// </summary>
-        private static MethodAttributes fixAttribs(MethodAttributes attr) => (attr | MethodAttributes.Final) & ~(MethodAttributes.Abstract | MethodAttributes.NewSlot);
+        private static MethodAttributes FixAttributes(MethodAttributes attr) => (attr | MethodAttributes.Final) & ~(MethodAttributes.Abstract | MethodAttributes.NewSlot);
     }
 }

@@ -25,10 +25,8 @@ namespace Starcounter.Database.Binding
         /// </summary>
         public static bool IsAbstract(this PropertyInfo property)
         {
-            var method = (property.GetMethod ?? property.SetMethod);
-
-            var isAbstract = ((method.Attributes & MethodAttributes.Abstract) != 0);
-            return isAbstract;
+            var method = property.GetMethod ?? property.SetMethod;
+            return (method.Attributes & MethodAttributes.Abstract) != 0;
         }
 
         /// <summary>
@@ -43,10 +41,9 @@ namespace Starcounter.Database.Binding
             // Iterate over base types chain
             while (type != null)
             {
-                var basep = type.GetProperty(p.Name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-
-                if (basep != null)
-                    list.Add(basep);
+                var baseProperty = type.GetProperty(p.Name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+                if (baseProperty != null)
+                    list.Add(baseProperty);
 
                 type = type.BaseType;
             }

@@ -1,7 +1,6 @@
 using Microsoft.Extensions.Logging;
 using Starcounter.BluestarFFI;
 using Starcounter.Database.Abstractions;
-using Starcounter.Database.Binding;
 using Starcounter.Database.Data;
 using System;
 using System.Collections.Generic;

@@ -49,10 +49,10 @@ namespace Starcounter.Database.Binding
                 () =>
                 {
                     // Calling the finalizer twice calls CreateTypeInfo again on the same builder.
-                    var typ = _typeBuilder.CreateTypeInfo().AsType();
-                    _emitterConfiguration.RaiseConcreteTypeCreated(typ);
+                    var type = _typeBuilder.CreateTypeInfo().AsType();
+                    _emitterConfiguration.RaiseConcreteTypeCreated(type);
 
-                    return typ;
+                    return type;
                 }, _typeBuilder);
         }
 
@@ -73,21 +73,21 @@ namespace Starcounter.Database.Binding
 
         private IEnumerable<IIlCodeEmitter> GetEmitters()
         {
-            var retval = new List<IIlCodeEmitter>();
+            var emitters = new List<IIlCodeEmitter>();
 
             // The constructor also uses DeleteEmitter logic, so oid and reference fields are
             // shared.
             var constructor = new ConstructorEmitter(_emitterConfiguration);
             constructor.BeforeReturn = EmitConstructorCalls;
-            retval.Add(constructor);
-            retval.Add(new GetHashCodeEmitter(_emitterConfiguration, MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Final | MethodAttributes.HideBySig | MethodAttributes.Virtual));
-            retval.Add(new EqualsEmitter(_emitterConfiguration, MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Final | MethodAttributes.HideBySig | MethodAttributes.Virtual));
-            retval.Add(new GetClassMetadataEmitter(_emitterConfiguration));
-            retval.Add(new DeleteEmitter(_emitterConfiguration));
-            retval.Add(new DatabaseContextAwareEmitter(_emitterConfiguration, _context.DatabaseContext));
-            retval.Add(new PropertyEmitter(_emitterConfiguration, _generatable, _propertyHandler));
+            emitters.Add(constructor);
+            emitters.Add(new GetHashCodeEmitter(_emitterConfiguration, MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Final | MethodAttributes.HideBySig | MethodAttributes.Virtual));
+            emitters.Add(new EqualsEmitter(_emitterConfiguration, MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Final | MethodAttributes.HideBySig | MethodAttributes.Virtual));
+            emitters.Add(new GetClassMetadataEmitter(_emitterConfiguration));
+            emitters.Add(new DeleteEmitter(_emitterConfiguration));
+            emitters.Add(new DatabaseContextAwareEmitter(_emitterConfiguration, _context.DatabaseContext));
+            emitters.Add(new PropertyEmitter(_emitterConfiguration, _generatable, _propertyHandler));
 
-            return retval;
+            return emitters;
         }
 
         /// <summary>

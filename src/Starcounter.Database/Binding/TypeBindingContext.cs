@@ -28,8 +28,7 @@ namespace Starcounter.Database.Binding
         /// </summary>
         public TypeBindingContext(ILoggerFactory loggerFactory, ITransact transact, TypeBindingOptions bindingOptions)
         {
-            ILogger log = loggerFactory?.CreateLogger(LogCategory);
-            this.Log = log ?? throw new ArgumentNullException(nameof(loggerFactory));
+            this.Log = loggerFactory?.CreateLogger(LogCategory) ?? throw new ArgumentNullException(nameof(loggerFactory));
             this.Transactor = transact ?? throw new ArgumentNullException(nameof(transact));
             this.Options = bindingOptions ?? throw new ArgumentNullException(nameof(bindingOptions));
             this.PropertyDiscovery = new UserCodeDatabasePropertyDiscovery();

@@ -98,7 +98,7 @@ namespace Starcounter.Database.Binding
         private bool IsDatabaseProperty(PropertyInfo p, bool includeVirtualProperties = false)
         {
             var isAutoProperty = p.IsAutoImplemented();
-            var IsUsable = new Func<MethodInfo, bool>(mi =>
+            var isUsable = new Func<MethodInfo, bool>(mi =>
             {
                 if (mi == null)
                     return false;
@@ -109,7 +109,7 @@ namespace Starcounter.Database.Binding
                 return mi.IsAbstract || (includeVirtualProperties && mi.IsVirtual && isAutoProperty);
             });
 
-            return IsUsable(p.GetGetMethod(true)) && IsUsable(p.GetSetMethod(true));
+            return isUsable(p.GetGetMethod(true)) && isUsable(p.GetSetMethod(true));
         }
     }
 }
