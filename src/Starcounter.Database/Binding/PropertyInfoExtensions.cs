@@ -1,4 +1,3 @@
-using Starcounter.Database.Binding;
 using System;
 using System.Collections.Generic;
 using System.Reflection;
