@@ -15,18 +15,18 @@ namespace Starcounter.Database.Data
         /// Mutable struct: every change must be written back into the array, as the copy alone is
         /// lost.
         /// </summary>
-        private struct element
+        private struct Element
         {
             public bool Signaled;
             public TaskCompletionSource<int> OnSignaled;
         }
 
-        private element[] _elements;
+        private Element[] _elements;
         private SemaphoreSlim _gate;
 
         public AutoResetEventArraySlim(int size)
         {
-            _elements = new element[size];
+            _elements = new Element[size];
             _gate = new SemaphoreSlim(0);
         }
 
@@ -68,8 +68,8 @@ namespace Starcounter.Database.Data
             {
                 _gate.Wait();
 
-                var tWait = ResetOneGated(index);
-                if (tWait == null)
+                var signal = ResetOneGated(index);
+                if (signal == null)
                 {
                     return;
                 }
@@ -77,7 +77,7 @@ namespace Starcounter.Database.Data
                 // Returning the count lets WaitAny callers or other slots use the signal this
                 // waiter could not consume.
                 _gate.Release();
-                tWait.Wait();
+                signal.Wait();
             }
         }
 
@@ -87,14 +87,14 @@ namespace Starcounter.Database.Data
             {
                 await _gate.WaitAsync().ConfigureAwait(false);
 
-                var tWait = ResetOneGated(index);
-                if (tWait == null)
+                var signal = ResetOneGated(index);
+                if (signal == null)
                 {
                     return;
                 }
 
                 _gate.Release();
-                await tWait.ConfigureAwait(false);
+                await signal.ConfigureAwait(false);
             }
         }
 

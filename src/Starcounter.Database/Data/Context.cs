@@ -32,8 +32,8 @@ namespace Starcounter.Database.Data
         {
             db = database ?? throw new ArgumentNullException(paramName: nameof(database));
 
-            var r = BluestarFFI.ScCore.ScCoreDb.star_get_context(schedulerId, out var handle);
-            DatabaseError.Check(r);
+            var status = BluestarFFI.ScCore.ScCoreDb.star_get_context(schedulerId, out var handle);
+            DatabaseError.Check(status);
 
             this.SchedulerId = schedulerId;
             this.Handle = handle;

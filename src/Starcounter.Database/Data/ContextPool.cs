@@ -64,7 +64,7 @@ namespace Starcounter.Database.Data
 
         public static Task AcquireAsync(Context ctx) => _sync.WaitOneAsync((int)ctx.SchedulerId);
 
-        public static void Release(Context cxt) => _sync.Set((int)cxt.SchedulerId);
+        public static void Release(Context ctx) => _sync.Set((int)ctx.SchedulerId);
 
         /// <summary>
         /// Counts free contexts by taking every free slot without waiting and then setting them all
@@ -74,24 +74,24 @@ namespace Starcounter.Database.Data
         {
             get
             {
-                var a = new int[MaxContexts];
-                var c = 0;
+                var taken = new int[MaxContexts];
+                var count = 0;
                 try
                 {
                     while (true)
                     {
                         int index = _sync.WaitAnyAsync(0, CancellationToken.None).GetAwaiter().GetResult();
-                        a[c++] = index;
+                        taken[count++] = index;
                     }
                 }
                 catch (TimeoutException)
                 {
                 }
 
-                for (int i = 0; i < c; ++i)
-                    _sync.Set(a[i]);
+                for (int i = 0; i < count; ++i)
+                    _sync.Set(taken[i]);
 
-                return c;
+                return count;
             }
         }
     }

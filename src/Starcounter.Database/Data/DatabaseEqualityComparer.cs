@@ -23,8 +23,8 @@ namespace Starcounter.Database.Data
 
         public int GetHashCode(object obj)
         {
-            if (obj is IDbProxy pDbObject)
-                return pDbObject.GetOid().GetHashCode();
+            if (obj is IDbProxy proxy)
+                return proxy.GetOid().GetHashCode();
 
             // Only database proxies can be hashed; any other object throws.
             throw new ArgumentOutOfRangeException(nameof(obj), "The passed object is not a database object");

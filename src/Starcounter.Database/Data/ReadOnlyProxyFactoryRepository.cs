@@ -1,4 +1,3 @@
-using Starcounter.Database.Data;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -79,9 +79,9 @@ namespace Starcounter.Database.Data
                 {
                     result = tx.Run(db =>
                     {
-                        var x = function(db);
+                        var value = function(db);
                         commit = tx.CommitImpl();
-                        return x;
+                        return value;
                     });
                 }
             }).ConfigureAwait(false);
@@ -123,20 +123,20 @@ namespace Starcounter.Database.Data
             Transaction t = null;
             try
             {
-                Task<T> user_task = null;
+                Task<T> userTask = null;
                 await Context.RunOnAnyAsync(() =>
                 {
                     t = Transaction.Create(options: options);
                     t.Run(db =>
                     {
-                        user_task = function(db);
+                        userTask = function(db);
                     });
                 }).ConfigureAwait(false);
                 // A fault in the user task skips the commit; the transaction is then only
                 // disposed.
-                T r = await user_task.ConfigureAwait(false);
+                T result = await userTask.ConfigureAwait(false);
                 await t.CommitAsync().ConfigureAwait(false);
-                return r;
+                return result;
             }
             finally
             {

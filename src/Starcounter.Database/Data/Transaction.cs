@@ -37,10 +37,10 @@ namespace Starcounter.Database.Data
             get
             {
                 // Throws when no context is active or when its handle is 0.
-                var h = Context.Current?.Handle ?? 0;
-                if (h == 0)
+                var handle = Context.Current?.Handle ?? 0;
+                if (handle == 0)
                     throw ErrorCode.ToException(4003u);
-                return h;
+                return handle;
             }
         }
 
@@ -52,10 +52,10 @@ namespace Starcounter.Database.Data
 
         internal bool IsWriteTransaction()
         {
-            var res = ScCoreDb.star_transaction_is_dirty(Handle, out int dirty);
+            var status = ScCoreDb.star_transaction_is_dirty(Handle, out int dirty);
             // If the dirty state cannot be read, the transaction counts as a write, so its commit
             // goes through the pending-cookie path.
-            if (res != 0)
+            if (status != 0)
                 dirty = 1;
             return dirty != 0;
         }
@@ -67,22 +67,22 @@ namespace Starcounter.Database.Data
         /// <returns>The newly created <see cref="Transaction"/>.</returns>
         public static Transaction Create(TransactOptions? options = null)
         {
-            Transaction? res = null;
+            Transaction? transaction = null;
             Context.RunOnAny(() =>
             {
-                res = new Transaction(Context.Current, options);
+                transaction = new Transaction(Context.Current, options);
             });
-            return res!;
+            return transaction!;
         }
 
         public static async Task<Transaction> CreateAsync(TransactOptions? options = null)
         {
-            Transaction? res = null;
+            Transaction? transaction = null;
             await Context.RunOnAnyAsync(() =>
             {
-                res = new Transaction(Context.Current, options);
+                transaction = new Transaction(Context.Current, options);
             }).ConfigureAwait(false);
-            return res!;
+            return transaction!;
         }
 
         internal static void CompleteAsyncCommit(long cookie, UInt32 result_code)
@@ -107,7 +107,7 @@ namespace Starcounter.Database.Data
         private Transaction(Context ctx, TransactOptions? options)
         {
             DatabaseContext = ctx;
-            var clone_from = (ScApiTransaction)0;
+            var handle = (ScApiTransaction)0;
             if (options != null)
             {
                 Flags = options.Flags;
@@ -116,19 +116,19 @@ namespace Starcounter.Database.Data
                     DatabaseError.Check(
                         ScCoreDb.star_clone_transaction(
                             options.CloneFrom,
-                            out clone_from));
+                            out handle));
                 }
             }
             // A new transaction is created when there are no options, when CloneFrom is 0, or when
             // cloning yielded a 0 handle. Only the low 16 bits of Flags are passed.
-            if (clone_from == 0)
+            if (handle == 0)
             {
                 DatabaseError.Check(
                     ScCoreDb.star_create_transaction(
                         (ScApiUInt32)Flags & 0xffffU,
-                        out clone_from));
+                        out handle));
             }
-            Handle = clone_from;
+            Handle = handle;
         }
 
         /// <summary>
@@ -161,8 +161,8 @@ namespace Starcounter.Database.Data
             DatabaseError.Check(
                 ScCoreDb.star_create_transaction(
                     (ScApiUInt32)this.Flags & 0xffffU,
-                    out var h));
-            this.Handle = h;
+                    out var handle));
+            this.Handle = handle;
         }
 
         /// <summary>
@@ -218,12 +218,12 @@ namespace Starcounter.Database.Data
         /// <param name="function">A function to be performed</param>
         public T Run<T>(Func<IDatabaseContext, T> function)
         {
-            T res = default!;
+            T result = default!;
             DatabaseContext.Run(RunInTransaction(() =>
             {
-                res = function(Context.Current!.db);
+                result = function(Context.Current!.db);
             }));
-            return res;
+            return result;
         }
 
         /// <summary>
@@ -244,12 +244,12 @@ namespace Starcounter.Database.Data
         /// <returns>A task that represents the asynchronous operation.</returns>
         public async ValueTask<T> RunAsync<T>(Func<IDatabaseContext, T> function)
         {
-            T res = default!;
+            T result = default!;
             await DatabaseContext.RunAsync(RunInTransaction(() =>
             {
-                res = function(Context.Current!.db);
+                result = function(Context.Current!.db);
             })).ConfigureAwait(false);
-            return res;
+            return result;
         }
 
         public async Task RunAsync(Func<IDatabaseContext, Task> function)
