@@ -59,11 +59,11 @@ namespace Starcounter.Database.Hosting
       {
         var result = (uint)(Environment.ProcessorCount * 2);
 
-        if (result > (uint)24)
-          return (uint)24;
+        if (result > 24)
+          return 24;
 
-        if (result < (uint)2)
-          return (uint)2;
+        if (result < 2)
+          return 2;
 
         return result;
       }

@@ -53,8 +53,7 @@ namespace Starcounter.Database.Hosting
     {
       // Interlocked.Exchange ensures the connection is disposed only once, even if Dispose is
       // called more than once or concurrently.
-      var c = Interlocked.Exchange(ref connection, null);
-      c?.Dispose();
+      Interlocked.Exchange(ref connection, null)?.Dispose();
     }
 
     /// <summary>

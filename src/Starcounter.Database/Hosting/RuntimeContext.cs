@@ -45,9 +45,9 @@ namespace Starcounter.Database.Hosting
       // that follows relies on it.
       RunMetalayerContinuations();
 
-      var cli1BridgeTypeRegistration = Initializer.InitializeCurrentProcess(database);
+      var typeRegistration = Initializer.InitializeCurrentProcess(database);
 
-      this.ProxyFactories = typeBinder.Bind(cli1BridgeTypeRegistration, database);
+      this.ProxyFactories = typeBinder.Bind(typeRegistration, database);
     }
 
     private static void RunMetalayerContinuations()
@@ -65,8 +65,8 @@ namespace Starcounter.Database.Hosting
             {
               // Yields a continuation chain; a zero continuation means creation finished in a
               // single step.
-              var retval = ScDbMetalayer.star_create_metadata(new MetalayerContext(tx.DatabaseContextHandle), out continuation, out var mustCommit);
-              StaticMetalayer.Check(retval);
+              var status = ScDbMetalayer.star_create_metadata(new MetalayerContext(tx.DatabaseContextHandle), out continuation, out var mustCommit);
+              StaticMetalayer.Check(status);
               if (mustCommit)
               {
                 tx.Commit();
@@ -77,7 +77,7 @@ namespace Starcounter.Database.Hosting
           // Execute single continuations, one after another, until next is zero.
           while (continuation != IntPtr.Zero)
           {
-            var next_continuation = IntPtr.Zero;
+            var nextContinuation = IntPtr.Zero;
 
             try
             {
@@ -88,8 +88,8 @@ namespace Starcounter.Database.Hosting
                 {
                   // The next handle is captured before the finally block frees the current one, so
                   // the chain advances even when Check throws.
-                  var retval = ScDbMetalayer.run_continuation(continuation, out next_continuation, out var mustCommit);
-                  StaticMetalayer.Check(retval);
+                  var status = ScDbMetalayer.run_continuation(continuation, out nextContinuation, out var mustCommit);
+                  StaticMetalayer.Check(status);
                   if (mustCommit)
                   {
                     tx.Commit();
@@ -102,15 +102,15 @@ namespace Starcounter.Database.Hosting
               // Runs even on failure, so each handle is freed exactly once; the exception then
               // ends the loop.
               ScDbMetalayer.free_continuation_handle(continuation);
-              continuation = next_continuation;
+              continuation = nextContinuation;
             }
           }
         });
 
       // Default/read-write
-      var tr = new TransactImpl();
+      var transactor = new TransactImpl();
       // Runs in a read-write transaction after all continuations have completed.
-      tr.Transact((_) =>
+      transactor.Transact((_) =>
       {
         StaticMetalayer.Check(ScDbMetalayer.star_init_metalayer(new MetalayerContext(Transaction.CurrentContextHandle)));
       });

@@ -1,5 +1,4 @@
 using System;
-using Starcounter.Database.Hosting;
 using Starcounter.SqlProcessor;
 
 namespace Starcounter.Database.Hosting

@@ -40,9 +40,9 @@ namespace Starcounter.Database.Hosting
             // options value.
             if (proxyGenerationOptions == null) throw new ArgumentNullException(nameof(proxyGenerationOptions));
 
-            var ddlOps = new MetadataDdlOverStaticAPI();
+            var metadataDdl = new MetadataDdlOverStaticAPI();
             this.bindingContext = new TypeBindingContext(loggerFactory, transact, bindingOptions?.Value);
-            this.schemaBinder = new DatabaseSchemaTypeBinder(bindingContext, ddlOps);
+            this.schemaBinder = new DatabaseSchemaTypeBinder(bindingContext, metadataDdl);
 
             var proxyOptions = proxyGenerationOptions.Value;
             this.concreteTypeCreator = new ConcreteProxyTypeCreator(bindingContext, proxyOptions.DefaultModuleBuilder);
@@ -56,7 +56,7 @@ namespace Starcounter.Database.Hosting
 
             this.proxyMapBuilder = new ProxyFactoryMapBuilder(
                 this.bindingContext,
-                ddlOps,
+                metadataDdl,
                 proxyOptions);
         }
 

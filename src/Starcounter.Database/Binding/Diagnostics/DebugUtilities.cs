@@ -12,18 +12,18 @@ namespace Starcounter.Database.Binding.Diagnostics
     /// </summary>
     public static void PromptAttach()
     {
-      var i = 60;
+      var secondsLeft = 60;
       var pid = Process.GetCurrentProcess().Id;
-      while (i > 0)
+      while (secondsLeft > 0)
       {
         if (Debugger.IsAttached)
           break;
 
-        if (i % 10 == 0)
-          Console.WriteLine("Waiting {0}s for debugger to attach to PID {1}.", i, pid);
+        if (secondsLeft % 10 == 0)
+          Console.WriteLine("Waiting {0}s for debugger to attach to PID {1}.", secondsLeft, pid);
 
         Thread.Sleep(1000);
-        i--;
+        secondsLeft--;
       }
     }
 

@@ -2,7 +2,6 @@
 
 
 using System;
-using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
@@ -64,7 +63,7 @@ namespace Microsoft.Extensions.DependencyInjection
     private static IServiceCollection AddStarcounterCoreServices(this IServiceCollection services)
     {
       // Logging and diagnostic
-      services.TryAddSingleton<Microsoft.Extensions.Logging.ILoggerFactory, NopLogger.Factory>();
+      services.TryAddSingleton<ILoggerFactory, NopLogger.Factory>();
 
       // Database
       services.AddSingleton<DatabaseProvisionOptionsFactory>();
@@ -118,7 +117,7 @@ namespace Microsoft.Extensions.DependencyInjection
       // provisioned.
       services.AddSingleton<IDatabaseEnvironment>(sp => sp.GetRequiredService<RuntimeDatabaseEnvironmentProvider>().GetEnvironment());
 
-      services.AddSingleton<IStaticCrudDependencies, Starcounter.Database.Data.CrudDependencies>();
+      services.AddSingleton<IStaticCrudDependencies, CrudDependencies>();
       // Constructing RuntimeContext connects, sets up the context pool and metadata, and binds
       // types. Every service that depends on it triggers all of that.
       services.AddSingleton<RuntimeContext>();
