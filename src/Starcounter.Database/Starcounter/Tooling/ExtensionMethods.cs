@@ -22,7 +22,7 @@ namespace Starcounter.Tooling {
             }
 
             // Each dot-separated part is quoted on its own, so "A.B.C" becomes "A"."B"."C".
-            return '\"' + (fullName.Replace(".", "\".\"")) + '\"';
+            return '\"' + fullName.Replace(".", "\".\"") + '\"';
         }
 
         /// <summary>
