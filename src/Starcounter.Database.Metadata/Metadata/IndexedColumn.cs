@@ -5,7 +5,7 @@ using Starcounter.Internal.Metadata;
 namespace Starcounter.Metadata
 {
     [Database]
-    public abstract class IndexedColumn : Starcounter.Internal.Metadata.MotherOfAllLayouts
+    public abstract class IndexedColumn : MotherOfAllLayouts
     {
         public abstract Index Index { get; set; }
         public abstract Column Column { get; set; }

@@ -3,7 +3,7 @@ using Starcounter.Database;
 
 namespace Starcounter.Internal.Metadata {
     [Database]
-    public abstract class UserSchemaGeneration : Starcounter.Internal.Metadata.MotherOfAllLayouts {
+    public abstract class UserSchemaGeneration : MotherOfAllLayouts {
         /// <summary>
         /// Counter for the generation of the user schema.
         /// </summary>

@@ -8,7 +8,7 @@ using Starcounter.Internal.Metadata;
 using Starcounter.ErrorCodes;
 
 namespace Starcounter.Metadata.Views {
-    internal static class IDatabaseContextSponsor {
+    internal static class DatabaseContextSponsor {
 
         /// <summary>
         /// Maps 16-bit type ids to table full names; entries with no type are skipped. ToDictionary
